@@ -1,0 +1,44 @@
+using System.ComponentModel;
+using System.Windows;
+using Bobasoft.Presentation.MVVM;
+
+namespace ProcessDocumentor.Metro
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : WindowBase
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+            Model = new MainWindowViewModel();
+            
+            // The root is inset by 6 only while maximized.
+            StateChanged += (sender, args) => Root.Margin = WindowState == WindowState.Maximized ? new Thickness(6) : new Thickness(0);
+            
+            // The page being left and the page arrived at are told through their models. Content
+            // that is not a PageBase is skipped.
+            mainframe.NavigationService.Navigating += (sender, args) =>
+            {
+                var page = args.Content as PageBase;
+                if (page != null)
+                    page.Model.OnNavigatingFrom();
+            };
+
+            mainframe.NavigationService.Navigated += (sender, args) =>
+            {
+                var page = args.Content as PageBase;
+                if (page != null)
+                    page.Model.OnNavigatedTo();
+            };
+            // This is set after the handlers are attached so that the first navigation, to the
+            // main page, is reported too.
+            mainframe.Content = Global.MainPage;
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+        }
+    }
+}

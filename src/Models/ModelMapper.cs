@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using PD.Controls;
+using PD.Core;
+using PD.Core.Models;
+using PD.Core.PDSettings.Accounts;
+using PD.Outputs.Remote.Confluence;
+using PD.Outputs.Remote.Dropbox;
+using PD.Outputs.Remote.EasyDita;
+using PD.Outputs.Remote.FTP;
+using PD.Outputs.Remote.WebDAV;
+using ProcessDocumentor.Metro.Controls;
+using ProcessDocumentor.Metro.Helpers;
+
+namespace ProcessDocumentor.Metro.Models
+{
+	/// <summary>
+	/// Converts between stored documents, sections, slides and publishing accounts and the
+	/// observable models the editor binds to.
+	/// </summary>
+	public static class ModelMapper
+	{
+		/// <summary>
+		/// Dispatches on the runtime account type; any other IAccount implementation throws
+		/// NotSupportedException, so a new provider needs its own branch here.
+		/// </summary>
+		public static AccountModel Map(IAccount entity)
+		{
+            if (entity is FtpAccount)
+			    return Map(entity as FtpAccount);
+
+            if (entity is DropboxAccount)
+                return Map(entity as DropboxAccount);
+
+            if (entity is WebDAVAccount)
+                return Map(entity as WebDAVAccount);
+
+            if (entity is EasyDitaAccount)
+                return Map(entity as EasyDitaAccount);
+
+            if (entity is ConfluenceAccount)
+                return Map(entity as ConfluenceAccount);
+
+            throw new NotSupportedException();
+		}
+
+		public static AccountModel Map(FtpAccount entity)
+		{
+			return new AccountModel(entity.Id, AccountProvider.Ftp, "FTP", entity.UserName);
+		}
+
+		public static AccountModel Map(DropboxAccount entity)
+		{
+			// Dropbox accounts carry no user name, so the model's user slot is left null.
+			return new AccountModel(entity.Id, AccountProvider.Dropbox, "Dropbox", null);
+		}
+
+		public static AccountModel Map(WebDAVAccount entity)
+		{
+			return new AccountModel(entity.Id, AccountProvider.WebDav, "WebDav", entity.UserName);
+		}
+
+		public static AccountModel Map(EasyDitaAccount entity)
+		{
+			// Info keeps only the host part of HostName; HostName must be an absolute URI or the
+			// Uri constructor throws.
+			return new AccountModel(entity.Id, AccountProvider.EasyDita, "EasyDita", entity.Login) {
+				Info = new Uri(entity.HostName).Host
+			};
+		}
+
+		public static AccountModel Map(ConfluenceAccount entity)
+		{
+			// Unlike EasyDita, the full normalized URI is shown as Info, not just the host.
+			return new AccountModel(entity.Id, AccountProvider.Confluence, "Confluence", entity.Login) {
+				Info = new Uri(entity.HostName).ToString()
+			};
+		}
+
+        public static AppOptionsModel.HotkeyModel Map(this Hotkey entity)
+        {
+            var model = new AppOptionsModel.HotkeyModel
+            {
+                Alt = entity.Alt,
+                Ctrl = entity.Ctrl,
+                Shift = entity.Shift,
+                Key = entity.Key
+            };
+            return model;
+        }
+
+        /// <summary>
+        /// Flattens sections into one slide list; each slide remembers its section, and the default
+        /// section is represented by a null Section.
+        /// </summary>
+        public static DocumentModel Map(this Document doc)
+        {
+            ObservableCollection<SlideModel> slidesCol = new ObservableCollection<SlideModel>();
+
+            foreach (var section in doc.Sections)
+            {
+                var newSection = section.IsDefault ? null : Map(section);
+                // An empty section still needs a placeholder slide, otherwise it would vanish from
+                // the flat list and be lost on save.
+                if (section.Slides.Length == 0)
+                {
+                    slidesCol.Add(new SlideEmptyModel { Section = newSection });
+                }
+                else
+                {
+                    var slideModels = section.Slides.Select(Map);
+                    foreach (var slide in slideModels)
+                    {
+                        slide.Section = newSection;
+                        slidesCol.Add(slide);
+                    }
+                }
+            }
+            var model = new DocumentModel
+            {
+                Name = doc.Name,
+                Path = doc.Path,
+                SaveVersion = doc.Version,
+                Slides = slidesCol,
+                Author = doc.Options.AuthorName,
+                Description = doc.Options.Description,
+                IsDirty = false
+            };
+            return model;
+        }
+
+        /// <summary>
+        /// Rebuilds sections by grouping slides on their Section reference, so slides of one
+        /// section must share the same model instance.
+        /// </summary>
+        public static Document Map(this DocumentModel model)
+        {
+            List<Section> sectionsCopy = new List<Section>();
+            // If any slide has no section, all slides go into one untitled section and every other
+            // section title is dropped.
+            if (model.Slides.Any(s => s.Section == null))
+            {
+                // This branch keeps SlideEmptyModel placeholders, which the grouping branch
+                // filters out.
+                sectionsCopy.Add(new Section { Slides = model.Slides.Select(Map).ToArray() });
+            }
+            else
+            {
+                foreach (var modelSection in model.Slides.GroupBy(s => s.Section))
+                {
+                    var newSection = Map(modelSection.Key);
+                    // Placeholders exist only to keep empty sections visible; a section holding
+                    // only a placeholder is saved with zero slides.
+                    var slides = modelSection.Where(s => !(s is SlideEmptyModel)).Select(Map);
+
+                    newSection.Slides = slides.ToArray();
+                    sectionsCopy.Add(newSection);
+                }
+            }
+
+            var newDoc = new Document
+            {
+                Name = model.Name,
+                Path = model.Path,
+                Sections = sectionsCopy.ToArray(),
+                Options = new DocumentOptions
+                {
+                    AuthorName = model.Author,
+                    Description = model.Description,
+                    Title = model.Name,
+                    LastChangedAt = model.LastChangedAt
+                }
+            };
+            return newDoc;
+        }
+
+        public static SlideModel Map(this Slide slide)
+		{
+            var slideModel = new SlideModel
+			{
+				Id = ModelIdGenerator.GetInt("slides"),
+                Title = string.IsNullOrEmpty(slide.Title) ? String.Empty : slide.Title,
+				Description = slide.Description
+			};
+            if (slide.Image != null)
+                slideModel.Drawings.AddRange(slide.Image.Annotations);
+
+            if (slide.Image != null && !string.IsNullOrEmpty(slide.Image.Path))
+                slideModel.Image.Path = slide.Image.Path;
+
+            return slideModel;
+		}
+
+        public static SlideSectionModel Map(this Section section)
+        {
+            var model = new SlideSectionModel
+            {
+                Id = ModelIdGenerator.GetInt("sections"),
+                Title = section.Title
+            };
+            return model;
+        }
+
+        public static Section Map(this SlideSectionModel model)
+        {
+            var slide = new Section
+            {
+                Title = model.Title
+            };
+
+            return slide;
+        }
+
+
+        /// <summary>
+        /// A null model image leaves Slide.Image null, matching the null check when loading.
+        /// </summary>
+        public static Slide Map(this SlideModel model)
+        {
+            var slide = new Slide
+            {
+                Title = model.Title,
+                Description = model.Description
+            };
+            if (model.Image != null)
+                slide.Image = new SlideImage
+                {
+                    Path = model.Image.Path,
+                    Annotations = new List<GraphicsBase>(model.Drawings)
+                };
+
+            return slide;
+        }
+	}
+}
