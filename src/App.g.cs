@@ -82,7 +82,7 @@ namespace ProcessDocumentor.Metro {
             if (!string.IsNullOrEmpty(fileToOpen))
                 OpenExistingDocument(fileToOpen);
 
-            new ThreadStart(CheckForUpdates).BeginInvoke(null, null);
+            Task.Factory.StartNew(CheckForUpdates);
         }
 
         private void OpenExistingDocument(string fileName)

@@ -7,7 +7,7 @@ using PD.Core.StorageProvider;
 using PD.Core.UndoManager;
 using ProcessDocumentor.Metro.Controls;
 using ProcessDocumentor.Metro.Helpers;
-using ProcessDocumentor.Metro.Messages.Document;
+using static ProcessDocumentor.Metro.Messages.Document;
 using ProcessDocumentor.Metro.Models;
 using ProcessDocumentor.Metro.Properties;
 using System;

@@ -5,17 +5,17 @@ using Bobasoft;
 using Bobasoft.Presentation;
 using Bobasoft.Presentation.MVVM;
 using PD.Core;
-using PD.Core.CoreMessages.Recording;
+using static PD.Core.CoreMessages.Recording;
 using PD.Core.Input;
 using PD.Core.Messaging;
 using PD.Core.PDSettings;
 using PD.Core.UndoManager;
-using ProcessDocumentor.Messages.Document;
-using ProcessDocumentor.Messages.Notifications;
-using ProcessDocumentor.Messages.UI;
-using ProcessDocumentor.Messages.UINavigation;
+using static ProcessDocumentor.Metro.Messages.Document;
+using static ProcessDocumentor.Metro.Messages.Notifications;
+using static ProcessDocumentor.Metro.Messages.UI;
+using static ProcessDocumentor.Metro.Messages.UINavigation;
 using ProcessDocumentor.Metro.Models;
-using ProcessDocumentor.Metro.PDSettings.UISettings;
+using static ProcessDocumentor.Metro.PDSettings.UISettings;
 using Application = System.Windows.Application;
 
 namespace ProcessDocumentor.Metro
@@ -51,7 +51,7 @@ namespace ProcessDocumentor.Metro
                 _undoManager = IoC.Resolve<IUndoManager>();
                 _layoutSettings = IoC.Resolve<ISettingsManager>().Get<Layout>();
                 _messenger = IoC.Resolve<IMessenger>();
-                _messenger.Subscribe<RecorderStateChangedMessage>(this, MessageNames.Recording.RecorderStateChanged, OnRecordingStateChanged);
+                _messenger.Subscribe<RecorderStateChangedMessage>(this, PD.Core.CoreMessages.Recording.RecorderStateChanged, OnRecordingStateChanged);
             }            
         }
 

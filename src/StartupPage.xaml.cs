@@ -16,9 +16,9 @@ using PD.Core.PDSettings.Models;
 using PD.Core.Services;
 using PD.Core.StorageProvider;
 
-using ProcessDocumentor.Metro.Messages.Document;
-using ProcessDocumentor.Metro.Messages.UI;
-using ProcessDocumentor.Metro.Messages.UINavigation;
+using static ProcessDocumentor.Metro.Messages.Document;
+using static ProcessDocumentor.Metro.Messages.UI;
+using static ProcessDocumentor.Metro.Messages.UINavigation;
 using ProcessDocumentor.Metro.Properties;
 
 namespace ProcessDocumentor.Metro

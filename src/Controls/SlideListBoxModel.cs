@@ -12,7 +12,6 @@ using Bobasoft.Presentation.MVVM;
 using PD.Core.Messaging;
 using PD.Core.UI;
 
-using ProcessDocumentor.Domain;
 using ProcessDocumentor.Metro.Behaviors;
 using ProcessDocumentor.Metro.Models;
 

@@ -20,12 +20,11 @@ using PD.Outputs.Remote;
 using PD.Outputs.Remote.Confluence;
 using PD.Outputs.Remote.EasyDita;
 using ProcessDocumentor.Metro.Dialogs.Confluence;
-using ProcessDocumentor.Metro.FileMenuPages.Publishing;
 using ProcessDocumentor.Metro.Helpers;
-using ProcessDocumentor.Metro.Messages.UINavigation;
+using static ProcessDocumentor.Metro.Messages.UINavigation;
 using ProcessDocumentor.Metro.Models;
-using ProcessDocumentor.Metro.Models.FileMenuPublishing;
-using ProcessDocumentor.Metro.PDSettings.UISettings;
+using static ProcessDocumentor.Metro.Models.FileMenuPublishing;
+using static ProcessDocumentor.Metro.PDSettings.UISettings;
 using AppSettings = PD.Core.PDSettings.AppSettings;
 
 namespace ProcessDocumentor.Metro.FileMenuPages

@@ -2,7 +2,7 @@ using System.Windows.Input;
 using PD.Core;
 using PD.Core.PDSettings;
 using ProcessDocumentor.Metro.Models;
-using ProcessDocumentor.Metro.PDSettings.UISettings;
+using static ProcessDocumentor.Metro.PDSettings.UISettings;
 
 namespace ProcessDocumentor.Metro.Helpers
 {

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using Bobasoft;
 
 using PD.Common.Logging;
-using PD.Core.CoreMessages.Screenchots;
+using static PD.Core.CoreMessages.Screenchots;
 using PD.Core.Messaging;
 using PD.Core.PDSettings;
 

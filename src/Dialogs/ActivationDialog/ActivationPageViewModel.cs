@@ -1,6 +1,6 @@
 using PD.Core.DialogService;
 using PD.Core.PDSettings;
-using PD.Core.PDSettings.AppSettings;
+using static PD.Core.PDSettings.AppSettings;
 using PD.Core.Services;
 using ProcessDocumentor.Metro.DialogService;
 using System;

@@ -10,7 +10,7 @@ using ProcessDocumentor.Metro.Models;
 using PD.Core.DialogService;
 using PD.Core.PDSettings;
 using PD.Core.PDSettings.Accounts;
-using PD.Core.PDSettings.AppSettings;
+using static PD.Core.PDSettings.AppSettings;
 using PD.Core.UI;
 using PD.Outputs.Remote.Confluence;
 
