@@ -295,9 +295,8 @@ namespace ProcessDocumentor.Metro.FileMenuPages
 
         private void OnExportOptionsChanged()
         {
-            // Stores the scale as a whole percentage rounded to two decimals first, so 1.257
-            // becomes 1.26 and then the value 126.
-            SetValue(ValueExportOptionsScale, (int)(Math.Round(this.ExportOptions.ImageScale, 2) * 100));
+            // Stores the scale as a whole percentage, so 1.257 becomes 126.
+            SetValue(ValueExportOptionsScale, (int)Math.Round(this.ExportOptions.ImageScale * 100));
         }
 
         private void DoMetadataEdit()
@@ -417,23 +416,13 @@ namespace ProcessDocumentor.Metro.FileMenuPages
         private void DoConfluenceBrowse()
         {
             var options = (Confluence)Options;
-            // The last page is passed back as the parent of a placeholder page, so the dialog can
-            // open at the previous selection.
+            // The last page is passed back, so the dialog can open at the previous selection.
             var previouslySelectedPage = options.SelectedPage != null ? options.SelectedPage.Resource : null;
-            ConfluencePage selectedPage = null;
-            if (previouslySelectedPage != null)
-            {
-                selectedPage = new ConfluencePage
-                {
-                    Title = options.SelectedPage.Name,
-                    Parent = previouslySelectedPage
-                };
-            }
             var context = new NavigationContext(new
             {
                 Account = options.SelectedAccount,
                 Callback = new Func<SpaceResourceViewModel, bool>(OnConfluencePageSelected),
-                SelectedPage = selectedPage
+                Selected = previouslySelectedPage
             });
 
             _dialogService.GetDialog(CommandConflueceBrowse).OpenModal(context);
@@ -567,7 +556,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
 
                 // Walks up from the assets folder to the root, and each Repository met on the way
                 // replaces the previous one.
-                var p = assetsContainer.Parent;
+                RepositoryContainer p = assetsContainer;
                 while (p != null)
                 {
                     if(p is Repository)
@@ -576,7 +565,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
                     p = p.Parent;
                 }
 
-                p = filesContainer.Parent;
+                p = filesContainer;
                 while (p != null)
                 {
                     if (p is Repository)
@@ -609,7 +598,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
                                                         {
                                                             Account = options.SelectedAccount,
                                                             Callback = new Func<RepositoryContainer, string, bool>(OnFolderSelected),
-                                                            PreviousSelection = previouslySelectedFolder
+                                                            Selected = previouslySelectedFolder
                                                         });
 
             _dialogService.GetDialog("easydita.browse").OpenModal(context);
@@ -637,7 +626,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
             {
                 Account = options.SelectedAccount,
                 Callback = new Func<RepositoryContainer, bool>(OnFolderAssetsSelected),
-                PreviousSelection = options.AssetsFolder == null ? null : (RepositoryContainer)options.AssetsFolder.ActualFolder
+                Selected = options.AssetsFolder == null ? null : (RepositoryContainer)options.AssetsFolder.ActualFolder
             });
 
             _dialogService.GetDialog("easydita.browse.onlyfolder").OpenModal(context);

@@ -33,6 +33,7 @@ namespace ProcessDocumentor.Metro.Dialogs.Confluence
 		private void Treeview_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
 		{
 			treeview.BringIntoView();
+			Model.Events[BrowsePageViewModel.EventSelectionChanged].Execute(e.NewValue);
 		}
 		#endregion
 	}

@@ -87,7 +87,7 @@ namespace ProcessDocumentor.Metro.Dialogs.Confluence
 		/// </summary>
 		private void CheckInfo()
 		{
-			bool isSpaceOrPage = SelectedItem.Resource is ConfluenceSpace || SelectedItem.Resource is ConfluencePage;
+			bool isSpaceOrPage = SelectedItem?.Resource is ConfluenceSpace || SelectedItem?.Resource is ConfluencePage;
 			bool isPage = isSpaceOrPage && SelectedItem.Resource is ConfluencePage;
 
 			ChangeCommandState(CommandOk, isPage);

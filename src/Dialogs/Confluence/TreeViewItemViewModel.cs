@@ -126,16 +126,15 @@ namespace ProcessDocumentor.Metro.Dialogs.Confluence
 		}
 
 		/// <summary>
-		/// After loading, the child matching the same level is found and continued one level
-		/// deeper.
+		/// After loading, the child matching the next level is found and continued from there.
 		/// </summary>
 		protected virtual void OnChildrenLoaded()
 		{
 			if (_selectionIdPathStack != null)
 			{
-				if (_selectionIdPathStack.Length > 0)
+				if (_selectionIndex + 1 < _selectionIdPathStack.Length)
 				{
-					TreeViewItemViewModel nextTreeViewItemViewModel = Children.FirstOrDefault(item=> Equals(item.Id, _selectionIdPathStack[_selectionIndex]));
+					TreeViewItemViewModel nextTreeViewItemViewModel = Children.FirstOrDefault(item=> Equals(item.Id, _selectionIdPathStack[_selectionIndex + 1]));
 					if (nextTreeViewItemViewModel != null)
 					{
 						nextTreeViewItemViewModel.SetSelectedItem(_selectionIdPathStack, _selectionIndex + 1);

@@ -37,6 +37,7 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
         private void Treeview_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             treeview.BringIntoView();
+            Model.Events[BrowseOnlyFolderPageViewModel.EventSelectionChanged].Execute(e.NewValue);
         }
     }
 }

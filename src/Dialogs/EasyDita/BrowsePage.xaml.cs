@@ -34,6 +34,7 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
         private void Treeview_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             treeview.BringIntoView();
+            Model.Events[BrowsePageViewModel.EventSelectionChanged].Execute(e.NewValue);
         }
     }
 }
