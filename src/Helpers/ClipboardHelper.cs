@@ -24,7 +24,7 @@ namespace ProcessDocumentor.Metro.Helpers
             // no error.
             try
             {
-                Clipboard.SetDataObject(toSet);
+                Clipboard.SetDataObject(toSet, true);
             }
             catch (Exception e)
             {

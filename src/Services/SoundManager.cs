@@ -56,8 +56,8 @@ namespace ProcessDocumentor.Metro.Services
             generalSettings = settingsManager.Get<AppSettings.General>();
             if (generalSettings.PlaySound)
             {
-                // A relative path, resolved against the process's current directory.
-                Play(FLASH);
+                // Resolved against the program's folder, where the build copies Assets.
+                Play(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FLASH));
             }
         }
 

@@ -1,0 +1,44 @@
+using System.Windows;
+using System.Windows.Input;
+using Bobasoft;
+using PD.Core.DialogService;
+using PD.Core.PDSettings;
+using static ProcessDocumentor.Metro.PDSettings.UISettings;
+
+namespace ProcessDocumentor.Metro.Dialogs.Recording
+{
+    /// <summary>
+    /// The small floating window shown while recording; it can be dragged, and keeps its place
+    /// in Layout.StopRecordingWindowPosition.
+    /// </summary>
+    public class RecordingDialog : Window, IDialog
+    {
+        public RecordingDialog()
+        {
+            WindowStyle = WindowStyle.ToolWindow;
+            ResizeMode = ResizeMode.NoResize;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            ShowInTaskbar = false;
+            ShowActivated = false;
+            Topmost = true;
+            Title = "Recording";
+
+            var position = IoC.Resolve<ISettingsManager>().Get<Layout>().StopRecordingWindowPosition;
+            WindowStartupLocation = WindowStartupLocation.Manual;
+            Left = position.X;
+            Top = position.Y;
+        }
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            DragMove();
+        }
+
+        protected override void OnLocationChanged(System.EventArgs e)
+        {
+            base.OnLocationChanged(e);
+            IoC.Resolve<ISettingsManager>().Get<Layout>().StopRecordingWindowPosition = new Point(Left, Top);
+        }
+    }
+}

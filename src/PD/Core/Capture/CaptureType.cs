@@ -1,0 +1,9 @@
+namespace PD.Core.Capture
+{
+    public enum CaptureType
+    {
+        Screen,
+        Window,
+        Region
+    }
+}
