@@ -15,7 +15,10 @@ namespace ProcessDocumentor.Metro.Dialogs.Recording
     {
         public RecordingDialog()
         {
-            WindowStyle = WindowStyle.ToolWindow;
+            // No close button: the session ends with Stop, which closes this window.
+            WindowStyle = WindowStyle.None;
+            BorderThickness = new Thickness(1);
+            BorderBrush = System.Windows.Media.Brushes.Gray;
             ResizeMode = ResizeMode.NoResize;
             SizeToContent = SizeToContent.WidthAndHeight;
             ShowInTaskbar = false;

@@ -280,27 +280,31 @@ namespace PD.Core.Input
             return IntPtr.Zero;
         }
 
+        /// <summary>
+        /// A capture hotkey adds one slide, then brings the editor up when OpenEditorAfterScreenshot is on.
+        /// </summary>
         private void OnHotkey(int id)
         {
             try
             {
-                switch (id)
+                if (id == StartStopSessionId)
                 {
-                    case StartStopSessionId:
-                        if (_state == RecorderState.Idle)
-                            StartRecording();
-                        else
-                            StopRecording();
-                        break;
-                    case CaptureRegionId:
-                        IoC.Resolve<IScreenshotCapture>().InitiateSingleCapture(CaptureType.Region);
-                        break;
-                    case CaptureActiveScreenId:
-                        IoC.Resolve<IScreenshotCapture>().InitiateSingleCapture(CaptureType.Screen);
-                        break;
-                    case CaptureActiveWindowId:
-                        IoC.Resolve<IScreenshotCapture>().InitiateSingleCapture(CaptureType.Window);
-                        break;
+                    if (_state == RecorderState.Idle)
+                        StartRecording();
+                    else
+                        StopRecording();
+                    return;
+                }
+
+                var type = id == CaptureRegionId ? CaptureType.Region : id == CaptureActiveWindowId ? CaptureType.Window : CaptureType.Screen;
+                IoC.Resolve<IScreenshotCapture>().InitiateSingleCapture(type);
+
+                if (_state == RecorderState.Idle && IoC.Resolve<ISettingsManager>().Get<AppSettings.Capturing>().OpenEditorAfterScreenshot)
+                {
+                    var window = System.Windows.Application.Current.MainWindow;
+                    if (window.WindowState == System.Windows.WindowState.Minimized)
+                        window.WindowState = System.Windows.WindowState.Normal;
+                    window.Activate();
                 }
             }
             catch (Exception ex)
