@@ -557,19 +557,22 @@ namespace ProcessDocumentor.Metro.Behaviors
       {
         _lastMoveContext = null;
       }
-      // Strips placeholder and empty-section items before the original slides are reinserted,
-      // because the stored original indexes count only real slides.
+      // Strips the placeholders (a section they leave empty keeps an empty-section item). The
+      // stored original indexes count only real slides.
       RefreshItemSource(Helper.GetItemsSource(listbox));
       
       var itemsSource = Helper.GetItemsSource(listbox);
       // Restores the slides in ascending original index so that each insert lands at the position
       // it held before the drag; inserting a higher index first would shift the lower ones. For
       // example, slides taken from indexes 2 and 5 go back as 2 then 5, and 5 is only correct once
-      // 2 is already in place.
+      // 2 is already in place. Each goes right after the real slide that preceded it.
       foreach(var entry in context.OriginalMapping.OrderBy(m => m.OriginalIndex))
       {
-        itemsSource.Insert(entry.OriginalIndex, entry.Slide);
+        var actual = itemsSource.OfType<SlideModel>().FilterOnlyActualSlides().ToList();
+        itemsSource.Insert(entry.OriginalIndex == 0 ? 0 : itemsSource.IndexOf(actual[entry.OriginalIndex - 1]) + 1, entry.Slide);
       }
+      // Drops the empty-section items of sections that got their slides back.
+      RefreshItemSource(itemsSource);
 
       listbox.SetSelectedItems(context.Selected);
     }

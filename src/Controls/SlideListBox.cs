@@ -170,7 +170,8 @@ namespace ProcessDocumentor.Metro.Controls {
       bool? isLeft;
       bool? isTop;
       var sl = parent.ChildByType<SlideStackPanel>();
-      var point = new Point(e.CursorLeft, e.CursorTop);
+      // The cursor position is relative to the element clicked; the search works in parent's.
+      var point = ((UIElement)e.OriginalSource).TranslatePoint(new Point(e.CursorLeft, e.CursorTop), parent);
       var child = parent.FindClosestChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft) as FrameworkElement;
       if(child != null) {
         var pos = Positions.None;
@@ -249,7 +250,7 @@ namespace ProcessDocumentor.Metro.Controls {
         if(sPlace == null) {
           return new SlideSectionClickContext {
             ClosestElement = last,
-            ClosestSection = last.DataContext as SlideSectionModel,
+            ClosestSection = ((CollectionViewGroup)last.DataContext).Name as SlideSectionModel,
             Position = Positions.Middle,
             Selected = null
           };

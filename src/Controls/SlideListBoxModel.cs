@@ -250,7 +250,7 @@ namespace ProcessDocumentor.Metro.Controls
                 intext = ItemsSource.IndexOf(sect) + 1;
             }
 
-            var mode = empty ? Messages.Document.DoCreateSlideMessage.CreationMode.Empty : Messages.Document.DoCreateSlideMessage.CreationMode.Duplicate;
+            var mode = empty ? Messages.Document.DoCreateSlideMessage.CreationMode.Empty : Messages.Document.DoCreateSlideMessage.CreationMode.Blank;
 
             var msg = new Messages.Document.DoCreateSlideMessage(mode)
             {
