@@ -17,7 +17,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
     using PD.Core.Messaging;
     using PD.Core.PDSettings.Accounts;
     using PD.Core.PDSettings;
-    using PD.Core.PDSettings.AppSettings;
+    using static PD.Core.PDSettings.AppSettings;
     using PD.Core.Services;
 
     using ProcessDocumentor.Metro.Models;

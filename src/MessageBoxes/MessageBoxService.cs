@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using PD.Core.UI;
+using MessageBoxButton = System.Windows.MessageBoxButton;
 
 namespace ProcessDocumentor.Metro.MessageBoxes
 {
@@ -47,8 +48,9 @@ namespace ProcessDocumentor.Metro.MessageBoxes
             switch (value)
             {
                 case PD.Core.UI.MessageBoxIcon.Information: return MessageBoxImage.Asterisk;
-                case PD.Core.UI.MessageBoxIcon.Warning: return MessageBoxImage.Hand;
-                case PD.Core.UI.MessageBoxIcon.Question: return MessageBoxImage.Exclamation;
+                case PD.Core.UI.MessageBoxIcon.Warning: return MessageBoxImage.Exclamation;
+                case PD.Core.UI.MessageBoxIcon.Question: return MessageBoxImage.Question;
+                case PD.Core.UI.MessageBoxIcon.Error: return MessageBoxImage.Hand;
                 // Values without a case show no icon.
                 default: return MessageBoxImage.None;
             }

@@ -23,5 +23,18 @@ namespace ProcessDocumentor.Metro.Dialogs.AccountConnect
       Model = new ConnectPageModel();
     }
 
+    /// <summary>
+    /// A PasswordBox can't bind its password, so it is copied to the options here.
+    /// </summary>
+    private void OnPasswordChanged(object sender, RoutedEventArgs e)
+    {
+      var password = ((PasswordBox)sender).Password;
+      var options = ((ConnectPageModel)Model).Options;
+      if (options is AccountOptionsModel.EasyDita)
+        ((AccountOptionsModel.EasyDita)options).Password = password;
+      else if (options is AccountOptionsModel.Confluence)
+        ((AccountOptionsModel.Confluence)options).Password = password;
+    }
+
   }
 }

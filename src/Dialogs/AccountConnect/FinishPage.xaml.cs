@@ -19,5 +19,10 @@ namespace ProcessDocumentor.Metro.Dialogs.AccountConnect
       Navigation = navigation;
       Model = new FinishPageModel();
     }
+
+    private void OnCloseClick(object sender, RoutedEventArgs e)
+    {
+      Navigation.Close();
+    }
   }
 }

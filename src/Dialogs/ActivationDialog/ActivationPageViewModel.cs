@@ -76,7 +76,7 @@ namespace ProcessDocumentor.Metro.Dialogs.ActivationDialog
     {
       base.Initialize();
 
-      // This is the state before navigation. OnNavigatedTo overwrites it with the caller's "state"
+      // This is the state before navigation. OnNavigatedTo overwrites it with the caller's "licenseState"
       // option.
       LicenseState = _licenseService.State;
 
@@ -229,9 +229,9 @@ namespace ProcessDocumentor.Metro.Dialogs.ActivationDialog
     protected internal override void OnNavigatedTo(NavigationContext context)
     {
       base.OnNavigatedTo(context);
-      // The caller must pass "state" as a LicenseState. If it is missing or of another type, this
-      // throws.
-      LicenseState = (LicenseState)context.Options["state"];
+      // The caller must pass "licenseState" as a LicenseState (a Holder<LicenseState> answers that
+      // key too). If it is missing or of another type, this throws.
+      LicenseState = (LicenseState)context.Options["licenseState"];
     }
   }
 }
