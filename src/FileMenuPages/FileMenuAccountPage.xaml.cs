@@ -264,6 +264,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
             if (account != null)
             {
                 settings.ConnectedAccounts.Remove(account);
+                this._messenger.Publish("settings.accountschanged");
             }
         }
 
