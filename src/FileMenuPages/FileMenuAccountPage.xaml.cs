@@ -17,7 +17,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
     using PD.Core.Messaging;
     using PD.Core.PDSettings.Accounts;
     using PD.Core.PDSettings;
-    using PD.Core.PDSettings.AppSettings;
+    using static PD.Core.PDSettings.AppSettings;
     using PD.Core.Services;
 
     using ProcessDocumentor.Metro.Models;
@@ -264,6 +264,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
             if (account != null)
             {
                 settings.ConnectedAccounts.Remove(account);
+                this._messenger.Publish("settings.accountschanged");
             }
         }
 
