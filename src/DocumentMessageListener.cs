@@ -142,6 +142,7 @@ namespace ProcessDocumentor.Metro
                         // document stays closed.
                         if (document == null)
                         {
+                            _messenger.Publish("msg.ui.globalbusyend");
                             MessageBox.Show("Error occurred while opening the file. Seems like file is corrupted.", "Error",
                                 MessageBoxButton.OK);
                             return;
@@ -440,8 +441,9 @@ namespace ProcessDocumentor.Metro
             _undoManager.Push(action);
 
             // Runs after the undo entry is pushed, so a trim forced by the keep-last setting is
-            // recorded as its own undo step.
-            VerifyIfElementsShouldBeDeleted();
+            // recorded as its own undo step; a replay leaves that step to the undo manager.
+            if (!e.IsUndo)
+                VerifyIfElementsShouldBeDeleted();
         }
 
         /// <summary>
@@ -515,7 +517,8 @@ namespace ProcessDocumentor.Metro
 
             _undoManager.Push(action);
 
-            VerifyIfElementsShouldBeDeleted();
+            if (!e.IsUndo)
+                VerifyIfElementsShouldBeDeleted();
         }
 
         /// <summary>
@@ -551,9 +554,7 @@ namespace ProcessDocumentor.Metro
             // skip the dialog.
             if (!e.IsUndo && !e.ForceRemove)
             {
-                var mbr = MessageBox.Show(String.Format(Properties.Resources.SlidesExplorerViewModel_DoDeleteSlide_sure_delete_0_selected_slides, slidesCount),
-                  "StepShot", MessageBoxButton.YesNo);
-                if (mbr == MessageBoxResult.No)
+                if (!ConfirmRemoveSlides(slidesCount))
                     return;
             }
 
@@ -956,6 +957,13 @@ namespace ProcessDocumentor.Metro
                             }
                         }
 
+                        // Slides that joined a section drop its placeholder; undo puts it back.
+                        var placeholder = slideIds.Count > 0 && prevSection != null && prevSection.Section != null
+                            ? slides.FirstOrDefault(s => s.Section == prevSection.Section && s is SlideEmptyModel) : null;
+                        var placeholderIndex = slides.IndexOf(placeholder);
+                        if (placeholder != null)
+                            slides.Remove(placeholder);
+
                         ModelIdGenerator.ReturnInt("sections", sectionId);
 
                         var action = new GenericUndoAction(() =>
@@ -964,9 +972,11 @@ namespace ProcessDocumentor.Metro
                             // placeholder at the old index. Otherwise the same slide ids are
                             // grouped under the old title.
                             var dam = slideIds.Count == 0
-                                ? new DoAddSectionMessage(sectionIndex, sectionTitle, false)
+                                ? new DoAddSectionMessage(sectionIndex, sectionTitle, true)
                                 : new DoAddSectionMessage(sectionTitle, slideIds.ToArray());
                             _messenger.Publish("msg.document.doaddsection", dam);
+                            if (placeholder != null)
+                                Global.CurrentDocument.Slides.Insert(placeholderIndex, placeholder);
                         },
                             () =>
                         {
@@ -1582,24 +1592,7 @@ namespace ProcessDocumentor.Metro
 
             if (images.Count == 0)
             {
-                var ofd = new OpenFileDialog
-                {
-                    Multiselect = true,
-                    Filter = "Images (*.PNG)|*.PNG",
-                    Title = "Import images..."
-                };
-
-                if (ofd.ShowDialog() == true)
-                {
-                    foreach (var file in ofd.FileNames)
-                    {
-                        var settings = _settings.Get<PD.Core.PDSettings.AppSettings.General>();
-
-                        var imagePath = settings.GenerateTempFileName("", "png");
-                        File.Copy(file, imagePath);
-                        images.Add(imagePath);
-                    }
-                }
+                PickImages(images);
 
                 // Cancelling the dialog or selecting nothing imports nothing and pushes no undo
                 // entry.

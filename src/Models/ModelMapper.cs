@@ -142,9 +142,8 @@ namespace ProcessDocumentor.Metro.Models
             // section title is dropped.
             if (model.Slides.Any(s => s.Section == null))
             {
-                // This branch keeps SlideEmptyModel placeholders, which the grouping branch
-                // filters out.
-                sectionsCopy.Add(new Section { Slides = model.Slides.Select(Map).ToArray() });
+                // Placeholders are dropped here too, or they would reopen as blank slides.
+                sectionsCopy.Add(new Section { IsDefault = true, Slides = model.Slides.Where(s => !(s is SlideEmptyModel)).Select(Map).ToArray() });
             }
             else
             {
