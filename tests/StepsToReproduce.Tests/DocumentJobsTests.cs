@@ -375,9 +375,11 @@ namespace StepsToReproduce.Tests
         [Fact]
         public void ModelMapper_UnsectionedSlides_ReopenUnsectioned()
         {
-            var model = Open(":A,B");
-            var doc = model.Map();
+            // An unsectioned slide beside an empty section: all go to the default section, the
+            // placeholder not as a slide.
+            var doc = Open(":A,B", "S2:").Map();
             Assert.True(doc.Sections.Single().IsDefault);
+            Assert.Equal(2, doc.Sections[0].Slides.Length);
             Assert.All(doc.Map().Slides, s => Assert.Null(s.Section));
         }
 
