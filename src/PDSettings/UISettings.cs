@@ -79,6 +79,12 @@ namespace ProcessDocumentor.Metro.PDSettings
         [Serializable]
         public class Layout : ISettings
         {
+            // The WPF values are kept as object, so SettingsManager.Load, which names this type,
+            // runs without WPF (as on the test machines).
+            private object _stopRecordingWindowPosition;
+            private object _mainWindowSize;
+            private object _mainWindowState;
+
             /// <summary>
             /// Defaults for first run: small offset for the stop-recording window, notes panel
             /// shown at 80 units, main window normal at 1000 by 600.
@@ -92,9 +98,24 @@ namespace ProcessDocumentor.Metro.PDSettings
                 MainWindowSize = new Size(1000, 600);
             }
 
-            public Point StopRecordingWindowPosition { get; set; }
-            public Size MainWindowSize { get; set; }
-            public WindowState MainWindowState { get; set; }
+            public Point StopRecordingWindowPosition
+            {
+                get { return (Point)_stopRecordingWindowPosition; }
+                set { _stopRecordingWindowPosition = value; }
+            }
+
+            public Size MainWindowSize
+            {
+                get { return (Size)_mainWindowSize; }
+                set { _mainWindowSize = value; }
+            }
+
+            public WindowState MainWindowState
+            {
+                get { return (WindowState)_mainWindowState; }
+                set { _mainWindowState = value; }
+            }
+
             public double NotesHeight { get; set; }
             public Boolean NotesShow { get; set; }
             /// <summary>

@@ -1,0 +1,10 @@
+namespace PD.Core.Logging
+{
+    public enum LogLevel
+    {
+        Info,
+        Warn,
+        Error,
+        Fatal
+    }
+}
