@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using PD.Core;
+using PD.Core.HelperControllers;
 using PD.Core.PDSettings;
 using ProcessDocumentor.Metro.Models;
 using static ProcessDocumentor.Metro.PDSettings.UISettings;
