@@ -19,7 +19,7 @@ namespace PD.Common.Logging
             get { return _instance; }
         }
 
-        public string LogFilePath
+        private static string LogFilePath
         {
             get { return Path.Combine(AppSettings.General.WorkFolder, "StepsToReproduce.log"); }
         }
