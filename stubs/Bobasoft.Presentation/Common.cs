@@ -82,10 +82,18 @@ namespace Bobasoft.Presentation
     }
 }
 
+// The program imports these two namespaces without naming a type from them; a namespace with no
+// type doesn't exist for another assembly, so each holds one placeholder.
 namespace Bobasoft.Presentation.Input
 {
+    internal static class NamespacePlaceholder
+    {
+    }
 }
 
 namespace Bobasoft.Presentation.MVVM.Commands
 {
+    internal static class NamespacePlaceholder
+    {
+    }
 }
