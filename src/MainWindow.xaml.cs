@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
 using Bobasoft.Presentation.MVVM;
 
 namespace ProcessDocumentor.Metro
@@ -39,6 +40,18 @@ namespace ProcessDocumentor.Metro
 
         protected override void OnClosing(CancelEventArgs e)
         {
+        }
+
+        /// <summary>
+        /// The window has no system title bar: dragging the bar moves the window, a double click
+        /// maximizes or restores it.
+        /// </summary>
+        private void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount == 2)
+                Model.Commands[MainWindowViewModel.CommandDoMaximizeRestore].Execute(null);
+            else
+                DragMove();
         }
     }
 }

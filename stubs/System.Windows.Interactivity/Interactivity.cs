@@ -138,12 +138,20 @@ namespace System.Windows.Interactivity
     [ContentProperty("Actions")]
     public abstract class TriggerBase : AttachableBase
     {
+        // A dependency property, so the actions get the element's inheritance context and their
+        // bindings (ElementName, DataContext) resolve.
+        public static readonly DependencyProperty ActionsProperty =
+            DependencyProperty.Register("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
+
         protected TriggerBase()
         {
-            Actions = new TriggerActionCollection();
+            SetValue(ActionsProperty, new TriggerActionCollection());
         }
 
-        public TriggerActionCollection Actions { get; private set; }
+        public TriggerActionCollection Actions
+        {
+            get { return (TriggerActionCollection)GetValue(ActionsProperty); }
+        }
 
         protected void InvokeActions(object parameter)
         {
