@@ -61,6 +61,8 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
 
             DataContextChanged += (s, e) => SetModel(DataContext as MainPageViewModel);
             scroller.SizeChanged += (s, e) => UpdateZoom();
+            // Focusing the page (for the Delete key) must not scroll the view to its corner.
+            page.RequestBringIntoView += (s, e) => e.Handled = e.TargetObject == page;
         }
 
         #region Model

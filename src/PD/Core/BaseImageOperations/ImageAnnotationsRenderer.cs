@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -26,6 +27,29 @@ namespace PD.Core.BaseImageOperations
         /// </summary>
         public void RenderImage(string srcPath, string destPath, IEnumerable<GraphicsBase> drawings)
         {
+            // WPF rendering wants an STA thread; a call from a worker thread renders on one.
+            if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
+            {
+                Exception error = null;
+                var thread = new Thread(() =>
+                    {
+                        try
+                        {
+                            RenderImage(srcPath, destPath, drawings);
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                        }
+                    });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join();
+                if (error != null)
+                    throw error;
+                return;
+            }
+
             var image = BitmapSourceFileProvider.LoadImage(srcPath);
             var visual = new DrawingVisual();
             using (var dc = visual.RenderOpen())
