@@ -220,7 +220,8 @@ namespace Bobasoft.Presentation.MVVM
         private PageModel _model;
 
         /// <summary>
-        /// Links the model to this page, makes it the DataContext and initializes it.
+        /// Links the model to this page, initializes it and makes it the DataContext; bindings
+        /// then find the commands Initialize added.
         /// </summary>
         public PageModel Model
         {
@@ -229,10 +230,11 @@ namespace Bobasoft.Presentation.MVVM
             {
                 _model = value;
                 if (value != null)
+                {
                     value.Page = this;
-                DataContext = value;
-                if (value != null)
                     value.InitializeInternal();
+                }
+                DataContext = value;
             }
         }
     }
@@ -248,10 +250,11 @@ namespace Bobasoft.Presentation.MVVM
             {
                 _model = value;
                 if (value != null)
+                {
                     value.Window = this;
-                DataContext = value;
-                if (value != null)
                     value.InitializeInternal();
+                }
+                DataContext = value;
             }
         }
     }
