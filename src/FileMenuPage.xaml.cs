@@ -8,9 +8,9 @@ namespace ProcessDocumentor.Metro
     using PD.Core.Messaging;
     using PD.Core.PDSettings;
 
-    using ProcessDocumentor.Metro.Messages.Document;
-    using ProcessDocumentor.Metro.Messages.UI;
-    using ProcessDocumentor.Metro.Messages.UINavigation;
+    using static ProcessDocumentor.Metro.Messages.Document;
+    using static ProcessDocumentor.Metro.Messages.UI;
+    using static ProcessDocumentor.Metro.Messages.UINavigation;
 
     using System;
     using System.Collections.Generic;
@@ -120,6 +120,7 @@ namespace ProcessDocumentor.Metro
 
         public override void OnNavigatedTo()
         {
+            this.ChangeCommandState(FileMenuPageViewModel.CommandGoClose, Global.CurrentDocument != null);
         }
 
         #region Page Initialization
@@ -130,6 +131,8 @@ namespace ProcessDocumentor.Metro
             this.AddCommand(FileMenuPageViewModel.CommandGoInfo, this.GoInfo);
             this.AddCommand(FileMenuPageViewModel.CommandGoNew, this.GoNew);
             this.AddCommand(FileMenuPageViewModel.CommandGoOpen, this.GoOpen);
+            this.AddCommand(FileMenuPageViewModel.CommandGoSave, this.GoSave);
+            this.AddCommand(FileMenuPageViewModel.CommandGoSaveAs, this.GoSaveAs);
             this.AddCommand(FileMenuPageViewModel.CommandGoShare, this.GoShare);
             this.AddCommand(FileMenuPageViewModel.CommandGoExport, this.GoExport);
             this.AddCommand(FileMenuPageViewModel.CommandGoClose, this.GoClose, false, true);

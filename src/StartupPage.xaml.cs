@@ -128,7 +128,7 @@ namespace ProcessDocumentor.Metro
             {
                 _messenger.Publish("msg.ui.globalbusybegin");
                 var provider = IoC.Resolve<IStorageProvider>("fileSystem");
-                doc = provider.Read(IoC.Resolve<AppSettings.General>().PathToHelpFile);
+                doc = provider.Read(IoC.Resolve<ISettingsManager>().Get<AppSettings.General>().PathToHelpFile);
                 
             })
             .ContinueWith(t =>
@@ -219,12 +219,13 @@ namespace ProcessDocumentor.Metro
                         if (MessageBox.Show("There is unsaved backup file available. Would you like to load it?", "StepShot", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
                             Document doc = null;
+                            string backupFile = Settings.Default.BackupFile;
 
                             Task.Factory.StartNew(() =>
                             {
                                 _messenger.Publish("msg.ui.globalbusybegin");
                                 var provider = IoC.Resolve<IStorageProvider>("fileSystem");
-                                doc = provider.Read(Settings.Default.BackupFile);
+                                doc = provider.Read(backupFile);
 
                             })
                             .ContinueWith(t =>
@@ -253,7 +254,7 @@ namespace ProcessDocumentor.Metro
             finally
             {
                 // Cleared whether the user accepts, declines or the read fails. The background
-                // read may still be using the file name read earlier.
+                // read uses the file name taken before it started.
                 Settings.Default.BackupFile = String.Empty;
                 Settings.Default.Save();
             }
