@@ -11,6 +11,9 @@ using ProcessDocumentor.Metro.Services;
 using Xunit;
 using StoredSettings = ProcessDocumentor.Metro.Properties.Settings;
 
+// The tests share the static IoC container, Global and the settings, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace StepsToReproduce.Tests
 {
     public class FoundationTests
