@@ -66,7 +66,7 @@ namespace StepsToReproduce.Tests
         private static Func<Slide, string> Links(Document document, string prefix)
         {
             var slides = document.Sections.SelectMany(s => s.Slides).ToList();
-            return s => prefix + "image" + (slides.IndexOf(s) + 1) + ".png";
+            return s => prefix + "slide" + (slides.IndexOf(s) + 1) + ".png";
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace StepsToReproduce.Tests
 
             var expected = TemplateWriter.Write(document, File.ReadAllText(template.Path), Links(document, "Report_assets/"));
             Assert.Equal(expected, File.ReadAllText(topic));
-            Assert.Equal(new[] { "image1.png", "image2.png", "image3.png" },
+            Assert.Equal(new[] { "slide1.png", "slide2.png", "slide3.png" },
                          Directory.GetFiles(Path.Combine(Path.GetDirectoryName(topic), "Report_assets")).Select(Path.GetFileName).OrderBy(n => n));
         }
 
@@ -102,7 +102,7 @@ namespace StepsToReproduce.Tests
 
             Assert.Equal(TemplateWriter.Write(document, File.ReadAllText(template.Path), Links(document, "")), File.ReadAllText(content));
             Assert.Equal(new[] { "Report", "Home" }, new[] { Path.GetFileName(Path.GetDirectoryName(content)), Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(content))) });
-            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(content), "image3.png")));
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(content), "slide3.png")));
         }
 
         [Fact]

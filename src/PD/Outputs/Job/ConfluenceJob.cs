@@ -41,7 +41,7 @@ namespace PD.Outputs.Job
                     Directory.CreateDirectory(folder);
 
                     JobStateMsg = "Attaching the images.";
-                    var images = JobImages.Write(_options.Document, folder);
+                    var images = JobImages.Write(_options.Document, folder, _options.OutputOptions);
                     foreach (var image in images.Values)
                     {
                         await provider.UploadFile(page, image, Path.Combine(folder, image));

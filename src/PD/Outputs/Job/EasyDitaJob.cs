@@ -48,7 +48,7 @@ namespace PD.Outputs.Job
                     }
 
                     JobStateMsg = "Uploading the images.";
-                    var images = JobImages.Write(_options.Document, folder);
+                    var images = JobImages.Write(_options.Document, folder, _options.OutputOptions);
                     foreach (var image in images.Values)
                     {
                         await provider.UploadFile(assets, image, Path.Combine(folder, image));
