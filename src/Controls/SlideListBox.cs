@@ -95,7 +95,7 @@ namespace ProcessDocumentor.Metro.Controls {
       } else if(ctx is SlideSectionClickContext)
         BuildContextMenu(Model.BuildHeaderContextMenu(ctx));
       else
-        throw new NotImplementedException("Unsupported click context");
+        BuildContextMenu(Model.BuildGlobalContextMenu(ctx));
 
       // Right-clicking a slide outside the current selection makes that slide the selection before
       // the menu opens; gap clicks carry a null Selected and leave the selection as it is.
@@ -236,6 +236,9 @@ namespace ProcessDocumentor.Metro.Controls {
       if((this.ItemsSource as ICollectionView).GroupDescriptions.Count == 0) {
         var gPlace = this.ChildByType<SlideStackPanel>();
         var last = gPlace.LastOrDefaultChildByType<SlideListBoxItem>();
+        // An empty list has no slide to place the click by: the menu for the whole list.
+        if(last == null)
+          return new SlideClickContext();
         return new SlideItemClickContext {
           ClosestElement = last,
           ClosestSlide = last.DataContext as SlideModel,

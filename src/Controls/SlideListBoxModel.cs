@@ -122,6 +122,9 @@ namespace ProcessDocumentor.Metro.Controls
 
         protected internal MenuItemModel[] BuildMiddleContextMenu(SlideClickContext clickContext)
         {
+            // The item menu may have disabled Add Section for a selection across sections.
+            Commands[CommandAddSection].IsEnable = true;
+
             return new[] {
                 new MenuItemModel() { Header = "New Slide", Command = Commands[CommandNewSlide], Argument = clickContext },
                 new MenuItemModel() { Header = "New Slide (empty)", Command = Commands[CommandNewEmptySlide], Argument = clickContext },
