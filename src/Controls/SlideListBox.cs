@@ -231,14 +231,14 @@ namespace ProcessDocumentor.Metro.Controls {
       // No slide is near the cursor, so the click maps to the end of the strip: below the last
       // slide, or onto the last section when grouping is on.
       this.DisplayChildren("");
+      // An empty list has no slide to place the click by: the menu for the whole list.
+      if(this.Items.Count == 0)
+        return new SlideClickContext();
       // Requires ItemsSource to be an ICollectionView; with grouping, the panel's children are
       // GroupItems rather than slide items.
       if((this.ItemsSource as ICollectionView).GroupDescriptions.Count == 0) {
         var gPlace = this.ChildByType<SlideStackPanel>();
         var last = gPlace.LastOrDefaultChildByType<SlideListBoxItem>();
-        // An empty list has no slide to place the click by: the menu for the whole list.
-        if(last == null)
-          return new SlideClickContext();
         return new SlideItemClickContext {
           ClosestElement = last,
           ClosestSlide = last.DataContext as SlideModel,
