@@ -95,7 +95,7 @@ namespace ProcessDocumentor.Metro.Controls {
       } else if(ctx is SlideSectionClickContext)
         BuildContextMenu(Model.BuildHeaderContextMenu(ctx));
       else
-        throw new NotImplementedException("Unsupported click context");
+        BuildContextMenu(Model.BuildGlobalContextMenu(ctx));
 
       // Right-clicking a slide outside the current selection makes that slide the selection before
       // the menu opens; gap clicks carry a null Selected and leave the selection as it is.
@@ -231,6 +231,9 @@ namespace ProcessDocumentor.Metro.Controls {
       // No slide is near the cursor, so the click maps to the end of the strip: below the last
       // slide, or onto the last section when grouping is on.
       this.DisplayChildren("");
+      // An empty list has no slide to place the click by: the menu for the whole list.
+      if(this.Items.Count == 0)
+        return new SlideClickContext();
       // Requires ItemsSource to be an ICollectionView; with grouping, the panel's children are
       // GroupItems rather than slide items.
       if((this.ItemsSource as ICollectionView).GroupDescriptions.Count == 0) {
