@@ -87,13 +87,13 @@ namespace ProcessDocumentor.Metro
                 middle = end + 1;
             }
 
-            // Remove and reinsert, as the other handlers do, so the grouped view sees the change.
-            for (int i = middle; i <= bottom; i++)
-            {
-                var s = slides[i];
-                slides.RemoveAt(i);
-                slides.Insert(top + i - middle, s);
-            }
+            // The whole lower run is taken out before it is reinserted above the upper run: a grouped
+            // view places a section by document order only when its group first appears.
+            var run = Enumerable.Range(middle, bottom - middle + 1).Select(i => slides[i]).ToArray();
+            foreach (var s in run)
+                slides.Remove(s);
+            for (int i = 0; i < run.Length; i++)
+                slides.Insert(top + i, run[i]);
 
             var allSlides = slides.FilterOnlyActualSlides().ToArray();
             if (allSlides.Length == 0)
