@@ -171,10 +171,11 @@ namespace ProcessDocumentor.Metro
             }
 
             // IsDirty is checked after the save request has been published. If the save leaves the
-            // document clean, the menu closes. If it is still dirty, the menu stays open.
+            // document clean, the menu closes. If it is still dirty, or was never saved (the handler
+            // then shows the Save As pane), the menu stays open.
             this._messenger.Publish("msg.document.dosave", new DoSaveMessage());
 
-            if (!Global.CurrentDocument.IsDirty)
+            if (Global.CurrentDocument.IsSaved && !Global.CurrentDocument.IsDirty)
             {
                 DoGoBack();
             }
