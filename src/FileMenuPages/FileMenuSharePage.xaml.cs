@@ -45,7 +45,9 @@ namespace ProcessDocumentor.Metro.FileMenuPages
 
         private void OnAccountChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (ShareModel != null)
+            // Only a chosen account is checked: switching the option clears the list while Options is
+            // still the other option's, and the check would cast it to the new option's type.
+            if (ShareModel != null && e.AddedItems.Count > 0)
             {
                 ShareModel.Commands["check.canbeshared"].Execute(null);
             }
