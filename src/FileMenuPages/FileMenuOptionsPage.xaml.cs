@@ -1,5 +1,6 @@
 using Bobasoft;
 using Bobasoft.Presentation.MVVM;
+using PD.Core.Input;
 using PD.Core.PDSettings;
 using ProcessDocumentor.Metro.Helpers;
 using ProcessDocumentor.Metro.Models;
@@ -7,7 +8,8 @@ using ProcessDocumentor.Metro.Models;
 namespace ProcessDocumentor.Metro.FileMenuPages
 {
     /// <summary>
-    /// Edits Global.Options; Save, or leaving the pane, writes them to the settings and stores them.
+    /// Edits Global.Options; Save, or leaving the pane, writes them to the settings, stores them and
+    /// registers the hotkeys again.
     /// </summary>
     public class FileMenuOptionsPageViewModel : PageModel
     {
@@ -39,6 +41,8 @@ namespace ProcessDocumentor.Metro.FileMenuPages
             var settings = IoC.Resolve<ISettingsManager>();
             OptionsHelper.MapToSettings(Global.Options, settings);
             settings.Save();
+            // The global hotkeys are registered again from the settings just written.
+            ((InputCaptureManager)IoC.Resolve<IHotkeyController>()).RefreshHotkeys();
         }
     }
 
