@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
@@ -32,6 +33,8 @@ namespace ProcessDocumentor.Metro.Behaviors
         {
             base.OnAttached();
             Target.SizeChanged += OnSizeChanged;
+            // A new picture of the same displayed size raises no SizeChanged.
+            DependencyPropertyDescriptor.FromProperty(Image.SourceProperty, typeof(Image)).AddValueChanged(Target, (s, e) => DoScale());
         }
 
         private void OnSizeChanged(object sender, SizeChangedEventArgs e)
@@ -48,13 +51,28 @@ namespace ProcessDocumentor.Metro.Behaviors
             DoScale();
         }
 
+        /// <summary>
+        /// 100 fits the image into the scroll viewer that shows it (a small image is not enlarged).
+        /// The size is measured afresh in that view, not read from the size set last time, so
+        /// scales don't compound.
+        /// </summary>
         protected void DoScale()
         {
-            Target.SizeChanged -= OnSizeChanged;
+            var view = Target.Parent as FrameworkElement;
+            while (view != null && !(view is ScrollViewer))
+                view = view.Parent as FrameworkElement;
+            if (view == null || Scale == 0) return;
+            // A resized view fits again.
+            view.SizeChanged -= OnSizeChanged;
+            view.SizeChanged += OnSizeChanged;
+
+            Target.Width = Target.Height = double.NaN;
+            Target.Measure(new Size(view.ActualWidth, view.ActualHeight));
             var desiredWidth = Target.DesiredSize.Width;
             var desiredHeight = Target.DesiredSize.Height;
 
-            if (desiredWidth == 0 || desiredHeight == 0 || Scale == 0) return;
+            if (desiredWidth == 0 || desiredHeight == 0) return;
+            Target.SizeChanged -= OnSizeChanged;
 
             var factor = Scale/100;
 

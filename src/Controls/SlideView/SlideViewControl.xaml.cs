@@ -26,8 +26,8 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
 {
     /// <summary>
     /// Shows the selected slide's image with its drawings, draws with the chosen tool and edits the
-    /// slide's notes. Drawings are kept in image pixel coordinates. Scale 100 fits the image into
-    /// the view (a small image is not enlarged); other scales are relative to that.
+    /// slide's notes. Drawings are kept in image pixel coordinates. ScaleBehavior sizes the image by
+    /// "status.scale" (100 fits it into the view).
     /// </summary>
     public partial class SlideViewControl : UserControl
     {
@@ -38,7 +38,6 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
         private DrawingOptionsModel _options;
         private SlideModel _slide;
         private BitmapSource _bitmap;
-        private double _zoom = 1;
         private bool _dragging;
         private Point _start;
         private Point _last;
@@ -60,7 +59,8 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
             _messenger.Subscribe<DoSelectSlideMessage>(this, "msg.ui.doselectslide", m => Redraw());
 
             DataContextChanged += (s, e) => SetModel(DataContext as MainPageViewModel);
-            scroller.SizeChanged += (s, e) => UpdateZoom();
+            // The selection frames keep their width on screen at any scale.
+            image.SizeChanged += (s, e) => Redraw();
             // Focusing the page (for the Delete key) must not scroll the view to its corner.
             page.RequestBringIntoView += (s, e) => e.Handled = e.TargetObject == page;
         }
@@ -72,7 +72,6 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
             if (_model != null || model == null) return;
             _model = model;
             model.PropertyChanged += OnModelPropertyChanged;
-            model.Values[MainPageViewModel.ValueScale].PropertyChanged += (s, e) => UpdateZoom();
             SetOptions(model.DrawingOptions);
             SetSlide(model.Slide);
             ApplyNotes();
@@ -189,18 +188,6 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
                 page.Width = _bitmap.Width;
                 page.Height = _bitmap.Height;
             }
-            UpdateZoom();
-            Redraw();
-        }
-
-        private void UpdateZoom()
-        {
-            if (_bitmap == null || _model == null || scroller.ActualWidth <= 0 || scroller.ActualHeight <= 0) return;
-            var fit = Math.Min(1, Math.Min(scroller.ActualWidth / _bitmap.Width, scroller.ActualHeight / _bitmap.Height));
-            var scale = _model.GetValue<double>(MainPageViewModel.ValueScale);
-            _zoom = fit * (scale > 0 ? scale : 100) / 100;
-            viewbox.Width = _bitmap.Width * _zoom;
-            viewbox.Height = _bitmap.Height * _zoom;
             Redraw();
         }
 
@@ -248,7 +235,8 @@ namespace ProcessDocumentor.Metro.Controls.SlideView
                     drawings.Add(_preview);
                 ImageAnnotationsRenderer.DrawAnnotations(dc, _bitmap, drawings);
 
-                var pen = new Pen(Brushes.DodgerBlue, 1.5 / _zoom) { DashStyle = DashStyles.Dash };
+                var zoom = image.ActualWidth > 0 ? image.ActualWidth / _bitmap.Width : 1;
+                var pen = new Pen(Brushes.DodgerBlue, 1.5 / zoom) { DashStyle = DashStyles.Dash };
                 foreach (var d in _slide.Drawings.Where(d => d.IsSelected))
                     dc.DrawRectangle(null, pen, GetBounds(d));
                 if (_frame != null)
