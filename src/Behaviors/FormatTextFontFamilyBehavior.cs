@@ -63,7 +63,8 @@ namespace ProcessDocumentor.Metro.Behaviors
 
         protected void OnFontFamilyChanged(FontFamily fontFamily)
         {
-            if (_target == null) return;
+            // Null (a mixed selection) is no font to apply: ApplyPropertyValue throws on it.
+            if (_target == null || fontFamily == null) return;
 
             // Uses the property, which holds the same value as the argument.
             ApplyFontFamily(FontFamily);
