@@ -48,9 +48,8 @@ namespace ProcessDocumentor.Metro.MessageBoxes
             switch (value)
             {
                 case PD.Core.UI.MessageBoxIcon.Information: return MessageBoxImage.Asterisk;
-                case PD.Core.UI.MessageBoxIcon.Warning: return MessageBoxImage.Exclamation;
-                case PD.Core.UI.MessageBoxIcon.Question: return MessageBoxImage.Question;
-                case PD.Core.UI.MessageBoxIcon.Error: return MessageBoxImage.Hand;
+                case PD.Core.UI.MessageBoxIcon.Warning: return MessageBoxImage.Hand;
+                case PD.Core.UI.MessageBoxIcon.Question: return MessageBoxImage.Exclamation;
                 // Values without a case show no icon.
                 default: return MessageBoxImage.None;
             }

@@ -26,8 +26,7 @@ namespace PD.Core.UI
         None,
         Information,
         Warning,
-        Question,
-        Error
+        Question
     }
 
     public class MessageBoxOptions
@@ -50,9 +49,10 @@ namespace PD.Core.UI
     /// </summary>
     public static class PDMessageBox
     {
+        // MessageBoxService shows Warning as the stop sign and Question as the exclamation mark.
         public static void Error(string caption, string text)
         {
-            Show(caption, text, MessageBoxIcon.Error);
+            Show(caption, text, MessageBoxIcon.Warning);
         }
 
         public static void Info(string caption, string text)
@@ -62,7 +62,7 @@ namespace PD.Core.UI
 
         public static void Warning(string caption, string text)
         {
-            Show(caption, text, MessageBoxIcon.Warning);
+            Show(caption, text, MessageBoxIcon.Question);
         }
 
         /// <summary>
