@@ -24,7 +24,7 @@ namespace ProcessDocumentor.Metro.Helpers
             // no error.
             try
             {
-                Clipboard.SetDataObject(toSet, true);
+                Clipboard.SetDataObject(toSet);
             }
             catch (Exception e)
             {
