@@ -60,6 +60,12 @@ namespace ProcessDocumentor.Metro.FileMenuPages
 
         private void OnScaleChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            // ValueChanged can come before the two-way binding writes the value back, and the model
+            // would then show the previous percentage.
+            if (ShareModel != null)
+            {
+                ShareModel.ExportOptions.ImageScale = e.NewValue;
+            }
             RaiseEvent("export.options.changed", null);
         }
 
