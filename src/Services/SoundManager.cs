@@ -30,8 +30,8 @@ namespace ProcessDocumentor.Metro.Services
         /// <param name="fname">File name</param>
         /// <param name="mod">module</param>
         /// <param name="flag">flags</param>
-        [DllImport("WinMM.dll")]
-        public static extern bool PlaySound(string fname, int mod, int flag);
+        [DllImport("WinMM.dll", CharSet = CharSet.Unicode)]
+        public static extern bool PlaySound(string fname, IntPtr mod, int flag);
 
         #endregion
 
@@ -67,7 +67,7 @@ namespace ProcessDocumentor.Metro.Services
             {
                 // Failure usually shows as a false return, which is ignored; the catch only covers
                 // exceptions such as a missing WinMM.dll.
-                PlaySound(fname, 0, (SND_ASYNC | SND_FILENAME));
+                PlaySound(fname, IntPtr.Zero, (SND_ASYNC | SND_FILENAME));
             }
             catch (Exception ex)
             {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using Bobasoft;
 using PD.Core.DialogService;
+using PD.Core.Input;
 using PD.Core.PDSettings;
 using static ProcessDocumentor.Metro.PDSettings.UISettings;
 
@@ -15,7 +16,8 @@ namespace ProcessDocumentor.Metro.Dialogs.Recording
     {
         public RecordingDialog()
         {
-            // No close button: the session ends with Stop, which closes this window.
+            // No close button: the session ends with Stop, which closes this window (Alt+F4 still
+            // closes it, and then ends the session too: see OnClosed).
             WindowStyle = WindowStyle.None;
             BorderThickness = new Thickness(1);
             BorderBrush = System.Windows.Media.Brushes.Gray;
@@ -42,6 +44,13 @@ namespace ProcessDocumentor.Metro.Dialogs.Recording
         {
             base.OnLocationChanged(e);
             IoC.Resolve<ISettingsManager>().Get<Layout>().StopRecordingWindowPosition = new Point(Left, Top);
+        }
+
+        protected override void OnClosed(System.EventArgs e)
+        {
+            base.OnClosed(e);
+            // Closed another way than by Stop (Alt+F4): the session ends as Stop ends it; after Stop this does nothing.
+            IoC.Resolve<IRecordingController>().StopRecording();
         }
     }
 }
