@@ -99,7 +99,8 @@ namespace ProcessDocumentor.Metro {
                     document = storageProvider.Read(fileName);
                 }).ContinueWith(t =>
                 {
-                    if (t.IsFaulted)
+                    // Read returns null for a file it can't read.
+                    if (t.IsFaulted || document == null)
                     {
                         messenger.Publish("msg.ui.globalbusyend");
                         ShowCouldNotOpenMessage(fileName);

@@ -522,19 +522,21 @@ namespace ProcessDocumentor.Metro
         }
 
         /// <summary>
-        /// When KeepLastImages is on and the slide count is above NumberOfImagesToKeep, the first
-        /// item in the list is removed. For example, keep 20 with 21 items removes item 0 only. One
-        /// call removes at most one item.
+        /// When KeepLastImages is on and the count of real slides is above NumberOfImagesToKeep, the
+        /// first real slide is removed. For example, keep 20 with 21 slides removes the first only.
+        /// One call removes at most one slide. Placeholders are skipped: they all share the unset
+        /// id, whose return to the id generator throws.
         /// </summary>
         private void VerifyIfElementsShouldBeDeleted()
         {
             var settings = _settings.Get<PD.Core.PDSettings.AppSettings.General>();
-            if (settings.KeepLastImages && Global.CurrentDocument.Slides.Count > settings.NumberOfImagesToKeep)
+            var actualSlides = Global.CurrentDocument.Slides.FilterOnlyActualSlides().ToArray();
+            if (settings.KeepLastImages && actualSlides.Length > settings.NumberOfImagesToKeep)
             {
                 // ForceRemove skips the confirmation dialog and the notification. The removal
                 // still pushes its own undo entry.
                 _messenger.Publish<DoRemoveSlideMessage>(
-                    "msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { Global.CurrentDocument.Slides[0].Id }, true));
+                    "msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { actualSlides[0].Id }, true));
             }
         }
 

@@ -130,6 +130,20 @@ namespace StepsToReproduce.Tests
         }
 
         [Fact]
+        public void AddSlide_KeepLastTrim_SkipsAnEmptySectionsPlaceholder()
+        {
+            var general = IoC.Resolve<ISettingsManager>().Get<AppSettings.General>();
+            general.KeepLastImages = true;
+            general.NumberOfImagesToKeep = 2;
+            Open("S1:", "S2:A,B");
+            var x = new SlideModel { Title = "X", Section = Find("A").Section };
+            _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(new[] { Tuple.Create((int?)null, x) }));
+            Assert.Equal("_@S1,B@S2,X@S2", Layout());
+            _undo.Undo();
+            Assert.Equal("_@S1,A@S2,B@S2,X@S2", Layout());
+        }
+
+        [Fact]
         public void DuplicateSlide_IntoSection_UndoRedo()
         {
             Open("S1:A,B", "S2:C");
