@@ -567,10 +567,10 @@ namespace ProcessDocumentor.Metro
             // in the list.
             var slideIds = slides.FilterOnlyActualSlides().Select(s => s.Id).ToList();
             // Picks the real slide after the position of the largest selected id. If that runs
-            // past the end, it picks the last id not being removed. A result of 0 means none is
-            // left, and the selection is cleared.
+            // past the end, it picks the last id not being removed. A result of int.MinValue (the
+            // unset id; 0 is a real one) means none is left, and the selection is cleared.
             int indexOfMax = slideIds.IndexOf(e.Slides.Max()) + 1;
-            int newSelectedSlide = indexOfMax < slideIds.Count ? slideIds[indexOfMax] : slideIds.Except(e.Slides).LastOrDefault();
+            int newSelectedSlide = indexOfMax < slideIds.Count ? slideIds[indexOfMax] : slideIds.Except(e.Slides).DefaultIfEmpty(int.MinValue).Last();
 
             var toRemove = slides.Where(s => e.Slides.Contains(s.Id)).ToArray();
 
@@ -599,7 +599,7 @@ namespace ProcessDocumentor.Metro
                 }
             }
 
-            if (newSelectedSlide != 0)
+            if (newSelectedSlide != int.MinValue)
                 _messenger.Publish<Messages.UI.DoSelectSlideMessage>("msg.ui.doselectslide",
                     new Messages.UI.DoSelectSlideMessage(new[] { newSelectedSlide }));
             else

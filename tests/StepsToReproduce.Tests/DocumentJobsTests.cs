@@ -144,6 +144,17 @@ namespace StepsToReproduce.Tests
         }
 
         [Fact]
+        public void RemoveSlides_SelectsTheSlideLeftEvenWithIdZero()
+        {
+            ProcessDocumentor.Metro.Helpers.ModelIdGenerator.RemoveQueue("slides");
+            Open(":A,B,C");
+            Assert.Equal(0, Find("A").Id);
+            _messenger.Publish("msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { Find("B").Id, Find("C").Id }, true));
+            Assert.Equal("A@", Layout());
+            Assert.Equal(new[] { 0 }, _selected.Last());
+        }
+
+        [Fact]
         public void DuplicateSlide_IntoSection_UndoRedo()
         {
             Open("S1:A,B", "S2:C");
