@@ -522,19 +522,21 @@ namespace ProcessDocumentor.Metro
         }
 
         /// <summary>
-        /// When KeepLastImages is on and the slide count is above NumberOfImagesToKeep, the first
-        /// item in the list is removed. For example, keep 20 with 21 items removes item 0 only. One
-        /// call removes at most one item.
+        /// When KeepLastImages is on and the count of real slides is above NumberOfImagesToKeep, the
+        /// first real slide is removed. For example, keep 20 with 21 slides removes the first only.
+        /// One call removes at most one slide. Placeholders are skipped: they all share the unset
+        /// id, whose return to the id generator throws.
         /// </summary>
         private void VerifyIfElementsShouldBeDeleted()
         {
             var settings = _settings.Get<PD.Core.PDSettings.AppSettings.General>();
-            if (settings.KeepLastImages && Global.CurrentDocument.Slides.Count > settings.NumberOfImagesToKeep)
+            var actualSlides = Global.CurrentDocument.Slides.FilterOnlyActualSlides().ToArray();
+            if (settings.KeepLastImages && actualSlides.Length > settings.NumberOfImagesToKeep)
             {
                 // ForceRemove skips the confirmation dialog and the notification. The removal
                 // still pushes its own undo entry.
                 _messenger.Publish<DoRemoveSlideMessage>(
-                    "msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { Global.CurrentDocument.Slides[0].Id }, true));
+                    "msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { actualSlides[0].Id }, true));
             }
         }
 
@@ -565,10 +567,10 @@ namespace ProcessDocumentor.Metro
             // in the list.
             var slideIds = slides.FilterOnlyActualSlides().Select(s => s.Id).ToList();
             // Picks the real slide after the position of the largest selected id. If that runs
-            // past the end, it picks the last id not being removed. A result of 0 means none is
-            // left, and the selection is cleared.
+            // past the end, it picks the last id not being removed. A result of int.MinValue (the
+            // unset id; 0 is a real one) means none is left, and the selection is cleared.
             int indexOfMax = slideIds.IndexOf(e.Slides.Max()) + 1;
-            int newSelectedSlide = indexOfMax < slideIds.Count ? slideIds[indexOfMax] : slideIds.Except(e.Slides).LastOrDefault();
+            int newSelectedSlide = indexOfMax < slideIds.Count ? slideIds[indexOfMax] : slideIds.Except(e.Slides).DefaultIfEmpty(int.MinValue).Last();
 
             var toRemove = slides.Where(s => e.Slides.Contains(s.Id)).ToArray();
 
@@ -597,7 +599,7 @@ namespace ProcessDocumentor.Metro
                 }
             }
 
-            if (newSelectedSlide != 0)
+            if (newSelectedSlide != int.MinValue)
                 _messenger.Publish<Messages.UI.DoSelectSlideMessage>("msg.ui.doselectslide",
                     new Messages.UI.DoSelectSlideMessage(new[] { newSelectedSlide }));
             else

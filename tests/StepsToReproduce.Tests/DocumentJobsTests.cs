@@ -130,6 +130,31 @@ namespace StepsToReproduce.Tests
         }
 
         [Fact]
+        public void AddSlide_KeepLastTrim_SkipsAnEmptySectionsPlaceholder()
+        {
+            var general = IoC.Resolve<ISettingsManager>().Get<AppSettings.General>();
+            general.KeepLastImages = true;
+            general.NumberOfImagesToKeep = 2;
+            Open("S1:", "S2:A,B");
+            var x = new SlideModel { Title = "X", Section = Find("A").Section };
+            _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(new[] { Tuple.Create((int?)null, x) }));
+            Assert.Equal("_@S1,B@S2,X@S2", Layout());
+            _undo.Undo();
+            Assert.Equal("_@S1,A@S2,B@S2,X@S2", Layout());
+        }
+
+        [Fact]
+        public void RemoveSlides_SelectsTheSlideLeftEvenWithIdZero()
+        {
+            ProcessDocumentor.Metro.Helpers.ModelIdGenerator.RemoveQueue("slides");
+            Open(":A,B,C");
+            Assert.Equal(0, Find("A").Id);
+            _messenger.Publish("msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { Find("B").Id, Find("C").Id }, true));
+            Assert.Equal("A@", Layout());
+            Assert.Equal(new[] { 0 }, _selected.Last());
+        }
+
+        [Fact]
         public void DuplicateSlide_IntoSection_UndoRedo()
         {
             Open("S1:A,B", "S2:C");
