@@ -648,7 +648,7 @@ namespace ProcessDocumentor.Metro
                 return;
 
             // Without a SectionId, or with an id not in the document, the clones are unsectioned.
-            var section = e.SectionId.HasValue ? sections.FirstOrDefault(s => s.Id == e.SectionId) : null;
+            var section = e.SectionId.HasValue ? sections.FirstOrDefault(s => s != null && s.Id == e.SectionId) : null;
 
             var index = e.Index;
 

@@ -157,10 +157,11 @@ namespace StepsToReproduce.Tests
         [Fact]
         public void DuplicateSlide_IntoSection_UndoRedo()
         {
-            Open("S1:A,B", "S2:C");
+            // The unsectioned slide puts a null section before the target one.
+            Open(":X", "S1:A,B", "S2:C");
             Find("A").Image.Path = Path.GetTempFileName();
             Check("msg.document.doduplicateslide",
-                new DoDuplicateSlideMessage(3, new[] { Find("A").Id }, SectionId("S2")), "A@S1,B@S1,C@S2,A@S2");
+                new DoDuplicateSlideMessage(4, new[] { Find("A").Id }, SectionId("S2")), "X@,A@S1,B@S1,C@S2,A@S2");
         }
 
         [Fact]
