@@ -62,19 +62,9 @@ namespace PD.Core.DialogService
 
         public abstract DialogContext Build();
 
-        public virtual DialogContext Open(NavigationContext context)
-        {
-            var dialog = Build();
-            dialog.Open(context);
-            return dialog;
-        }
+        public abstract DialogContext Open(NavigationContext context);
 
-        public virtual DialogContext OpenModal(NavigationContext context)
-        {
-            var dialog = Build();
-            dialog.OpenModal(context);
-            return dialog;
-        }
+        public abstract DialogContext OpenModal(NavigationContext context);
     }
 
     /// <summary>
