@@ -456,8 +456,9 @@ namespace ProcessDocumentor.Metro
                     break;
                 case RecorderState.Stopped:
                     {
-                        // Stopped is only acted on while this view's dialog is still open.
-                        if(_stopRecordingDialog != null && _stopRecordingDialog.IsOpen)
+                        // Stopped is acted on once for this view's dialog, also when Alt+F4 has
+                        // already closed it (Close then does nothing).
+                        if(_stopRecordingDialog != null)
                         {
                             _stopRecordingDialog.Close();
                             _stopRecordingDialog = null;

@@ -1,7 +1,9 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using Bobasoft;
 using Bobasoft.Presentation.MVVM;
+using PD.Core.Messaging;
 
 namespace ProcessDocumentor.Metro
 {
@@ -40,6 +42,10 @@ namespace ProcessDocumentor.Metro
 
         protected override void OnClosing(CancelEventArgs e)
         {
+            // The open document is closed first; backing out of its save prompt keeps the window.
+            var msg = new Messages.Document.DoCloseMessage();
+            IoC.Resolve<IMessenger>().Publish("msg.document.doclose", msg);
+            e.Cancel = msg.Cancel;
         }
 
         /// <summary>

@@ -103,6 +103,11 @@ namespace ProcessDocumentor.Metro
 
             RefreshDocument();
 
+            // The start-up document is opened before this window exists, so its "documentopened"
+            // is never seen here: its bindings are added now.
+            if (Document != null)
+                OnDocumentOpened(null);
+
             _messenger.Subscribe<DocumentClosedMessage>(this, "msg.ui.documentclosed", OnDocumentClosed);
             _messenger.Subscribe<DocumentOpenedMessage>(this, "msg.ui.documentopened", OnDocumentOpened);
             _messenger.Subscribe<UpdateNotificationMessage>(this, "update.notification",

@@ -66,7 +66,10 @@ namespace ProcessDocumentor.Metro.Behaviors
             view.SizeChanged -= OnSizeChanged;
             view.SizeChanged += OnSizeChanged;
 
+            // The fitted size is measured without enlarging; the scaled size is then drawn at any
+            // scale, larger than the image's own pixels too.
             Target.Width = Target.Height = double.NaN;
+            Target.StretchDirection = StretchDirection.DownOnly;
             Target.Measure(new Size(view.ActualWidth, view.ActualHeight));
             var desiredWidth = Target.DesiredSize.Width;
             var desiredHeight = Target.DesiredSize.Height;
@@ -79,6 +82,7 @@ namespace ProcessDocumentor.Metro.Behaviors
             var width = factor*desiredWidth;
             var height = factor*desiredHeight;
 
+            Target.StretchDirection = StretchDirection.Both;
             Target.Width = width;
             Target.Height = height;
 

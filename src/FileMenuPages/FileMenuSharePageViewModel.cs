@@ -524,6 +524,10 @@ namespace ProcessDocumentor.Metro.FileMenuPages
                                                                   ActualContainer = model.ActualFolder
                                                               };
 
+            // Offered again in the recent list, once per folder and file name.
+            if (!options.RecentFolders.Any(f => f.Id == model.Id && f.Name == model.Name))
+                options.RecentFolders.Add(model);
+
             CheckCanBePublish();
             return true;
         }

@@ -23,9 +23,16 @@ namespace StepsToReproduce.Tests
 
         private static readonly string[] Expected =
         {
-            "Section One", "Open the menu", "Click File & wait", "Pick Export", "Choose a format",
+            "Section One", "Open the menu", "Click File & wait", "Pick Export", "Choose a format", "Then press OK",
             "Section Two", "Save the file", "Press Save"
         };
+
+        // Notes as the notes box stores them: a FlowDocument whose second paragraph holds a bold run.
+        private const string Notes =
+            "<FlowDocument PagePadding=\"5,0,5,0\" AllowDrop=\"True\" xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" +
+            "<Paragraph><Run xml:space=\"preserve\">Choose a format</Run></Paragraph>" +
+            "<Paragraph><Run xml:space=\"preserve\">Then </Run><Run FontWeight=\"Bold\">press</Run><Run xml:space=\"preserve\"> OK</Run></Paragraph>" +
+            "</FlowDocument>";
 
         [Theory]
         [InlineData("Word", ".docx")]
@@ -52,6 +59,8 @@ namespace StepsToReproduce.Tests
                 Assert.True(found >= 0, format + " misses or misorders: " + expected);
                 at = found + expected.Length;
             }
+            Assert.DoesNotContain("FlowDocument", text);
+            Assert.DoesNotContain("Paragraph", text);
             Directory.Delete(folder, true);
         }
 
@@ -131,7 +140,7 @@ namespace StepsToReproduce.Tests
                 Options = new DocumentOptions { Title = "Steps", AuthorName = "Tester", Description = "How to export" },
                 Sections = new[]
                 {
-                    new Section { Title = "Section One", Slides = new[] { slide("Open the menu", "Click File & wait"), slide("Pick Export", "Choose a format") } },
+                    new Section { Title = "Section One", Slides = new[] { slide("Open the menu", "Click File & wait"), slide("Pick Export", Notes) } },
                     new Section { Title = "Section Two", Slides = new[] { slide("Save the file", "Press Save") } }
                 }
             };

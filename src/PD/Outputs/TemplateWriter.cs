@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using PD.Core.Models;
 
 namespace PD.Outputs
@@ -162,7 +163,7 @@ namespace PD.Outputs
                 case "slide.title":
                     return scope.Slide == null ? null : scope.Slide.Title;
                 case "slide.description":
-                    return scope.Slide == null ? null : scope.Slide.Description;
+                    return scope.Slide == null ? null : NotesText(scope.Slide.Description);
                 case "slide.number":
                     return scope.Slide == null ? null : scope.SlideNumber.ToString();
                 case "slide.image":
@@ -170,6 +171,20 @@ namespace PD.Outputs
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// The notes box stores its text as a FlowDocument: its paragraphs' text, one line each. A plain
+        /// description is returned as it is.
+        /// </summary>
+        private static string NotesText(string description)
+        {
+            if (description == null || !description.TrimStart().StartsWith("<FlowDocument", StringComparison.Ordinal))
+            {
+                return description;
+            }
+            var root = XElement.Parse(description);
+            return String.Join("\n", root.Descendants(root.Name.Namespace + "Paragraph").Select(p => p.Value));
         }
     }
 }

@@ -41,7 +41,7 @@ namespace PD.Core.Services
         Trial = TempValid,
         TrialEnded,
         ExceededTrial,
-        Expired
+        Expired = TrialEnded
     }
 
     public enum ActivationStatus
