@@ -34,7 +34,6 @@ namespace Bobasoft
         void Register<TService, TImpl>(Lifetime lifetime, string name) where TImpl : TService;
         T Resolve<T>();
         T Resolve<T>(string name);
-        object Resolve(Type type, string name = null);
     }
 
     public class DependencyResolver : IDependencyResolver
@@ -74,7 +73,7 @@ namespace Bobasoft
             return (T)Resolve(typeof(T), name);
         }
 
-        public object Resolve(Type type, string name = null)
+        private object Resolve(Type type, string name = null)
         {
             Registration registration;
             lock (_sync)

@@ -169,11 +169,6 @@ namespace Bobasoft.Presentation.MVVM
             Events[key] = new ModelCommand(p => handler(p is T ? (T)p : default(T)));
         }
 
-        public void SetValue(string key, object value)
-        {
-            Values[key].Value = value;
-        }
-
         public void SetValue<T>(string key, T value)
         {
             Values[key].Value = value;

@@ -16,11 +16,6 @@ namespace System.Windows.Interactivity
     {
         private DependencyObject _associatedObject;
 
-        DependencyObject IAttachedObject.AssociatedObject
-        {
-            get { return _associatedObject; }
-        }
-
         protected DependencyObject AssociatedObjectInternal
         {
             get { return _associatedObject; }
@@ -54,7 +49,6 @@ namespace System.Windows.Interactivity
 
     public interface IAttachedObject
     {
-        DependencyObject AssociatedObject { get; }
         void Attach(DependencyObject dependencyObject);
         void Detach();
     }
@@ -90,7 +84,7 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>
-    /// A trigger action whose target is TargetName's element (or the AssociatedObject when unset).
+    /// A trigger action whose target is TargetObject (or the AssociatedObject when unset).
     /// </summary>
     public abstract class TargetedTriggerAction<T> : TriggerAction<DependencyObject> where T : class
     {
@@ -98,19 +92,10 @@ namespace System.Windows.Interactivity
             DependencyProperty.Register("TargetObject", typeof(object), typeof(TargetedTriggerAction<T>),
                 new PropertyMetadata(null, (o, e) => ((TargetedTriggerAction<T>)o).OnTargetChanged(e.OldValue as T, e.NewValue as T)));
 
-        public static readonly DependencyProperty TargetNameProperty =
-            DependencyProperty.Register("TargetName", typeof(string), typeof(TargetedTriggerAction<T>), new PropertyMetadata(null));
-
         public object TargetObject
         {
             get { return GetValue(TargetObjectProperty); }
             set { SetValue(TargetObjectProperty, value); }
-        }
-
-        public string TargetName
-        {
-            get { return (string)GetValue(TargetNameProperty); }
-            set { SetValue(TargetNameProperty, value); }
         }
 
         protected T Target
@@ -119,9 +104,6 @@ namespace System.Windows.Interactivity
             {
                 if (TargetObject != null)
                     return TargetObject as T;
-                var element = AssociatedObject as FrameworkElement;
-                if (!string.IsNullOrEmpty(TargetName) && element != null)
-                    return element.FindName(TargetName) as T;
                 return AssociatedObject as T;
             }
         }
@@ -184,11 +166,6 @@ namespace System.Windows.Interactivity
 
         public EventTrigger()
         {
-        }
-
-        public EventTrigger(string eventName)
-        {
-            EventName = eventName;
         }
 
         public string EventName { get; set; }

@@ -275,13 +275,13 @@ namespace StepsToReproduce.Tests
 
             // Draw: the view has added the drawing already.
             slide.Drawings.Add(text);
-            _messenger.Publish("msg.drawings.dodraw", new Drawing.DoDrawMessage(text));
+            _messenger.Publish("msg.drawings.dodraw", new Drawing.DoDrawMessage { Graphics = text });
             _undo.Undo();
             Assert.Equal("Blur,Line", order());
             _undo.Redo();
             Assert.Equal("Blur,Line,Text", order());
 
-            _messenger.Publish("msg.drawings.doremovedrawings", new Drawing.DoRemoveDrawingsMessage(new GraphicsBase[] { text }));
+            _messenger.Publish("msg.drawings.doremovedrawings", new Drawing.DoRemoveDrawingsMessage { Graphics = new GraphicsBase[] { text } });
             Assert.Equal("Blur,Line", order());
             _undo.Undo();
             Assert.Equal("Blur,Line,Text", order());
@@ -290,22 +290,28 @@ namespace StepsToReproduce.Tests
             _undo.Undo();
 
             line.Move(5, -3);
-            _messenger.Publish("msg.drawings.drawingsmoved", new Drawing.DrawingsMovedMessage(new[] { line.Id }, 5, -3));
+            _messenger.Publish("msg.drawings.drawingsmoved", new Drawing.DrawingsMovedMessage { DrawingIds = new[] { line.Id }, Dx = 5, Dy = -3 });
             _undo.Undo();
             Assert.Equal(new[] { 0d, 0, 10, 10 }, new[] { line.X1, line.Y1, line.X2, line.Y2 });
             _undo.Redo();
             Assert.Equal(new[] { 5d, -3, 15, 7 }, new[] { line.X1, line.Y1, line.X2, line.Y2 });
 
             // Sending back keeps the blur, which takes no part in arranging, at the bottom.
-            _messenger.Publish("msg.drawings.dodrawingsarrange", new Drawing.DoDrawingsArrangeMessage(
-                Drawing.DoDrawingsArrangeMessage.ArrangeAction.SendToBack, new[] { text.Id }));
+            _messenger.Publish("msg.drawings.dodrawingsarrange", new Drawing.DoDrawingsArrangeMessage
+            {
+                Action = Drawing.DoDrawingsArrangeMessage.ArrangeAction.SendToBack,
+                DrawingIds = new[] { text.Id }
+            });
             Assert.Equal("Blur,Text,Line", order());
             _undo.Undo();
             Assert.Equal("Blur,Line,Text", order());
             _undo.Redo();
             Assert.Equal("Blur,Text,Line", order());
-            _messenger.Publish("msg.drawings.dodrawingsarrange", new Drawing.DoDrawingsArrangeMessage(
-                Drawing.DoDrawingsArrangeMessage.ArrangeAction.BringToFront, new[] { blur.Id }));
+            _messenger.Publish("msg.drawings.dodrawingsarrange", new Drawing.DoDrawingsArrangeMessage
+            {
+                Action = Drawing.DoDrawingsArrangeMessage.ArrangeAction.BringToFront,
+                DrawingIds = new[] { blur.Id }
+            });
             Assert.Equal("Text,Line,Blur", order());
             _undo.Undo();
             Assert.Equal("Blur,Text,Line", order());

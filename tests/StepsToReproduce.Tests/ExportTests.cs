@@ -48,7 +48,7 @@ namespace StepsToReproduce.Tests
 
             string path = Path.Combine(folder, "Steps" + extension);
             string written = await manager.ExportAsync(CreateDocument(folder), template,
-                new OutputDocumentOptions { ImageQuality = ImageQuality.Original, ImageScale = 1 }, path);
+                new OutputDocumentOptions { ImageQuality = ImageQuality.High, ImageScale = 1 }, path);
 
             Assert.Equal(path, written);
             string text = ReadText(format, path);

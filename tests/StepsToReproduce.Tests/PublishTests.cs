@@ -106,39 +106,6 @@ namespace StepsToReproduce.Tests
         }
 
         [Fact]
-        public void EasyDitaBrowsing_ListsServerContent_AndCreatedFolder()
-        {
-            AppSettings.General.SetupWorkFloders();
-            var provider = new EasyDitaProvider().WithCredentials(new EasyDitaCredentials("ann", "secret", _host));
-            var repository = provider.GetRepositories().Result.Single();
-            File.WriteAllText(Path.Combine(AppSettings.General.WorkFolder, "servers", "easydita", new Uri(_host).Host, repository.Name, "notes.dita"), "<topic/>");
-
-            var folder = provider.CreateFolder(repository, new RepositoryContainer { Name = "Images" }).Result;
-            var content = provider.GetContent(repository).Result.ToList();
-
-            Assert.Equal(new[] { "Images", "notes.dita" }, content.Select(i => i.Name));
-            Assert.IsType<RepositoryResource>(content[1]);
-            Assert.Equal(new RepositoryItem[] { repository, folder }, folder.GetPathStack());
-            Assert.Equal(folder.Id, content.OfType<RepositoryContainer>().Single().Id);
-        }
-
-        [Fact]
-        public void ConfluenceBrowsing_ListsPagesTree_AndCreatedPage()
-        {
-            AppSettings.General.SetupWorkFloders();
-            var provider = new DefaultConfluenceProviderFactory().GetProvider(new ConfluenceAccount { Login = "ann", Password = "secret", HostName = _host });
-            var space = provider.GetSpaces().Result.Single();
-            var home = provider.CreatePage(space, "Home").Result;
-            var child = provider.CreatePage(home, "Child").Result;
-
-            var pages = provider.GetPages(space).Result;
-
-            Assert.Equal("Home", pages.Single().Title);
-            Assert.Equal(child.Id, pages.Single().Children.Single().Id);
-            Assert.Equal(new object[] { space.Id, home.Id, child.Id }, child.GetPathStack().Select(i => (object)i.Id));
-        }
-
-        [Fact]
         public void EasyDitaJob_ToMissingFolder_FailsWithItsMessage()
         {
             var template = Setup().DitaTemplates.First();

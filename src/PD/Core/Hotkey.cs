@@ -12,9 +12,6 @@ namespace PD.Core
     {
         private int _key;
 
-        public Hotkey()
-        { }
-
         internal Hotkey(bool ctrl, bool alt, bool shift, int key)
         {
             Ctrl = ctrl;

@@ -87,15 +87,9 @@ namespace PD.Core.DialogService
 
     public enum MessageBoxType
     {
-        Info,
-        Warning,
-        Error
     }
 
     public class MessageBoxAction
     {
-        public string Title { get; set; }
-
-        public Action Action { get; set; }
     }
 }

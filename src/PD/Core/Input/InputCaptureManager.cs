@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -12,8 +11,6 @@ using PD.Core.HelperControllers;
 using PD.Core.Messaging;
 using PD.Core.PDSettings;
 using static PD.Core.CoreMessages.Recording;
-
-[assembly: InternalsVisibleTo("StepsToReproduce.Tests")]
 
 namespace PD.Core.Input
 {

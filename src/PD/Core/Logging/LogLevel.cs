@@ -2,7 +2,6 @@ namespace PD.Core.Logging
 {
     public enum LogLevel
     {
-        Info,
         Warn,
         Error,
         Fatal

@@ -9,10 +9,6 @@ namespace PD.Core.Messages.Document
     /// </summary>
     public class DoCropMessage : BaseMessage
     {
-        public DoCropMessage()
-        {
-        }
-
         public DoCropMessage(double x, double y, double width, double height)
         {
             X = x;
@@ -39,16 +35,6 @@ namespace PD.Core.Messages.Document
 
     public class DoDrawMessage : BaseMessage
     {
-        public DoDrawMessage()
-        {
-        }
-
-        public DoDrawMessage(GraphicsBase graphics, bool toBottom = false)
-        {
-            Graphics = graphics;
-            ToBottom = toBottom;
-        }
-
         public GraphicsBase Graphics { get; set; }
         /// <summary>
         /// The drawing sits at the bottom of the z-order (a blur), not on top.
@@ -58,15 +44,6 @@ namespace PD.Core.Messages.Document
 
     public class DoRemoveDrawingsMessage : BaseMessage
     {
-        public DoRemoveDrawingsMessage()
-        {
-        }
-
-        public DoRemoveDrawingsMessage(IEnumerable<GraphicsBase> graphics)
-        {
-            Graphics = graphics;
-        }
-
         public IEnumerable<GraphicsBase> Graphics { get; set; }
     }
 
@@ -75,17 +52,6 @@ namespace PD.Core.Messages.Document
     /// </summary>
     public class DrawingsMovedMessage : BaseMessage
     {
-        public DrawingsMovedMessage()
-        {
-        }
-
-        public DrawingsMovedMessage(int[] drawingIds, double dx, double dy)
-        {
-            DrawingIds = drawingIds;
-            Dx = dx;
-            Dy = dy;
-        }
-
         public int[] DrawingIds { get; set; }
         public double Dx { get; set; }
         public double Dy { get; set; }
@@ -97,16 +63,6 @@ namespace PD.Core.Messages.Document
         {
             BringToFront,
             SendToBack
-        }
-
-        public DoDrawingsArrangeMessage()
-        {
-        }
-
-        public DoDrawingsArrangeMessage(ArrangeAction action, int[] drawingIds)
-        {
-            Action = action;
-            DrawingIds = drawingIds;
         }
 
         public ArrangeAction Action { get; set; }

@@ -23,9 +23,6 @@ namespace PD.Core.PDSettings
     [Serializable]
     public class OptionEntry<T>
     {
-        public OptionEntry()
-        { }
-
         public OptionEntry(bool isChecked, T value)
         {
             Set(isChecked, value);
@@ -44,9 +41,6 @@ namespace PD.Core.PDSettings
     [Serializable]
     public class OptionEntry<T1, T2>
     {
-        public OptionEntry()
-        { }
-
         public OptionEntry(bool isChecked, T1 value1, T2 value2)
         {
             Set(isChecked, value1, value2);

@@ -5,12 +5,9 @@ namespace PD.Core.UI
 {
     public enum MessageBoxResult
     {
-        None,
         Ok,
         OK = Ok,
-        Cancel,
-        Yes,
-        No
+        Cancel
     }
 
     public enum MessageBoxButton
@@ -23,7 +20,6 @@ namespace PD.Core.UI
 
     public enum MessageBoxIcon
     {
-        None,
         Information,
         Warning,
         Question
