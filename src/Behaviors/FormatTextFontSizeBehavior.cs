@@ -74,6 +74,9 @@ namespace ProcessDocumentor.Metro.Behaviors
         /// </summary>
         private void OnFontSizeChanged(double fontSize)
         {
+            // A value set before the behaviour is attached, or after it is detached, has no box to go to.
+            if (_target == null) return;
+
             double? newFontSize = fontSize;
             if (newFontSize.HasValue)
             {

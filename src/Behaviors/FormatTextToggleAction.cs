@@ -21,6 +21,7 @@ namespace ProcessDocumentor.Metro.Behaviors
 
         protected override void OnAttached()
         {
+            base.OnAttached();
             // Null when the action is not attached to a ToggleButton; UpdateButton would then
             // throw.
             _toggleButton = this.AssociatedObject as ToggleButton;

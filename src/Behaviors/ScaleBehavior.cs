@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -34,10 +35,25 @@ namespace ProcessDocumentor.Metro.Behaviors
             base.OnAttached();
             Target.SizeChanged += OnSizeChanged;
             // A new picture of the same displayed size raises no SizeChanged.
-            DependencyPropertyDescriptor.FromProperty(Image.SourceProperty, typeof(Image)).AddValueChanged(Target, (s, e) => DoScale());
+            DependencyPropertyDescriptor.FromProperty(Image.SourceProperty, typeof(Image)).AddValueChanged(Target, OnSourceChanged);
+        }
+
+        protected override void OnDetaching()
+        {
+            Target.SizeChanged -= OnSizeChanged;
+            DependencyPropertyDescriptor.FromProperty(Image.SourceProperty, typeof(Image)).RemoveValueChanged(Target, OnSourceChanged);
+            // DoScale subscribed to the scroll viewer above the image.
+            for (var view = Target.Parent as FrameworkElement; view != null; view = view.Parent as FrameworkElement)
+                view.SizeChanged -= OnSizeChanged;
+            base.OnDetaching();
         }
 
         private void OnSizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            DoScale();
+        }
+
+        private void OnSourceChanged(object sender, EventArgs e)
         {
             DoScale();
         }

@@ -288,9 +288,8 @@ namespace ProcessDocumentor.Metro.Behaviors
 
             foreach(var s in group)
             {
-              // Only the last slide of the group decides the filler type, since this is
-              // overwritten on every pass rather than accumulated.
-              isCurrentlyDragged = s.Equals(context.DataContext);
+              // The group holding the clicked slide, wherever it stands in it, gets the placeholder.
+              isCurrentlyDragged |= s.Equals(context.DataContext);
               // The lowest index across the group is where the filler goes. If the first slide was
               // not found, the start is -1, the minimum stays -1, and no filler is inserted.
               indexToReplace = Math.Min(indexToReplace, itemsSource.IndexOf(s));
@@ -565,11 +564,18 @@ namespace ProcessDocumentor.Metro.Behaviors
       // Restores the slides in ascending original index so that each insert lands at the position
       // it held before the drag; inserting a higher index first would shift the lower ones. For
       // example, slides taken from indexes 2 and 5 go back as 2 then 5, and 5 is only correct once
-      // 2 is already in place. Each goes right after the real slide that preceded it.
+      // 2 is already in place. Each goes right after the real slide that preceded it; a slide that
+      // opened its section goes before the section's first item (its empty-section item when the
+      // drag emptied it), so an empty section standing between keeps its place.
       foreach(var entry in context.OriginalMapping.OrderBy(m => m.OriginalIndex))
       {
         var actual = itemsSource.OfType<SlideModel>().FilterOnlyActualSlides().ToList();
-        itemsSource.Insert(entry.OriginalIndex == 0 ? 0 : itemsSource.IndexOf(actual[entry.OriginalIndex - 1]) + 1, entry.Slide);
+        var previous = entry.OriginalIndex == 0 ? null : actual[entry.OriginalIndex - 1];
+        var first = itemsSource.OfType<SlideModel>().FirstOrDefault(s => s.Section == entry.Slide.Section);
+        var index = previous == null ? 0 : itemsSource.IndexOf(previous) + 1;
+        if(first != null && (previous == null || previous.Section != entry.Slide.Section))
+          index = itemsSource.IndexOf(first);
+        itemsSource.Insert(index, entry.Slide);
       }
       // Drops the empty-section items of sections that got their slides back.
       RefreshItemSource(itemsSource);
@@ -747,6 +753,9 @@ namespace ProcessDocumentor.Metro.Behaviors
       AssociatedObject.PreviewDragLeave -= OnPreviewDragLeave;
       AssociatedObject.DragLeave -= OnDragLeave;
       AssociatedObject.Drop -= OnPreviewDrop;
+      Application.Current.MainWindow.PreviewDragOver -= OnRootPreviewDragOver;
+      Application.Current.MainWindow.DragOver -= OnRootDragOver;
+      Application.Current.MainWindow.Drop -= OnPreviewDrop;
     }
     #endregion
 

@@ -167,12 +167,13 @@ namespace ProcessDocumentor.Metro.Controls {
     /// horizontal side means the cursor is over the element itself.
     /// </summary>
     private SlideClickContext FindClosestItemRelativeToClickedParent(ContextMenuEventArgs e, FrameworkElement parent) {
-      bool? isLeft;
-      bool? isTop;
+      bool? isLeft = null;
+      bool? isTop = null;
       var sl = parent.ChildByType<SlideStackPanel>();
       // The cursor position is relative to the element clicked; the search works in parent's.
       var point = ((UIElement)e.OriginalSource).TranslatePoint(new Point(e.CursorLeft, e.CursorTop), parent);
-      var child = parent.FindClosestChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft) as FrameworkElement;
+      // A section without a slide panel has no slide near the cursor.
+      var child = sl == null ? null : parent.FindClosestChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft) as FrameworkElement;
       if(child != null) {
         var pos = Positions.None;
         if(!isTop.HasValue && !isLeft.HasValue)
@@ -211,6 +212,7 @@ namespace ProcessDocumentor.Metro.Controls {
         // For top, bottom or right, the context is rebuilt from the closest element below the
         // cursor, so the menu refers to the gap after that slide.
         child = (FrameworkElement)parent.FindClosestLowerChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft);
+        child = (FrameworkElement)child.ParentByType<SlideListBoxItem>();
         pos = Positions.None;
         if(!isTop.HasValue && !isLeft.HasValue)
           pos = Positions.Middle;
@@ -249,8 +251,10 @@ namespace ProcessDocumentor.Metro.Controls {
         var gPlace = this.ChildByType<SlideStackPanel>();
         var last = gPlace.Children.OfType<GroupItem>().Last();
         var sPlace = last.ChildByType<SlideStackPanel>();
-        // A section without a slide panel gets the section-header menu instead of an item menu.
-        if(sPlace == null) {
+        var inner = sPlace.LastOrDefaultChildByType<SlideListBoxItem>();
+        // A section without a slide panel, or without a slide in it, gets the section-header menu
+        // instead of an item menu.
+        if(inner == null) {
           return new SlideSectionClickContext {
             ClosestElement = last,
             ClosestSection = ((CollectionViewGroup)last.DataContext).Name as SlideSectionModel,
@@ -258,7 +262,6 @@ namespace ProcessDocumentor.Metro.Controls {
             Selected = null
           };
         }
-        var inner = sPlace.LastOrDefaultChildByType<SlideListBoxItem>();
         return new SlideItemClickContext {
           ClosestElement = inner,
           ClosestSlide = inner.DataContext as SlideModel,

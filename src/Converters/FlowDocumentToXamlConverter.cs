@@ -6,8 +6,8 @@ using System.Windows.Markup;
 namespace ProcessDocumentor.Metro.Converters
 {
     /// <summary>
-    /// Null gives an empty FlowDocument. Any other value must be a XAML string whose root is a
-    /// FlowDocument, or the cast or the parse throws.
+    /// Null or an empty string gives an empty FlowDocument. Any other value must be a XAML string
+    /// whose root is a FlowDocument, or the cast or the parse throws.
     /// </summary>
     [ValueConversion(typeof(string), typeof(FlowDocument))]
     public class FlowDocumentToXamlConverter: IValueConverter
@@ -16,7 +16,7 @@ namespace ProcessDocumentor.Metro.Converters
         {
             var doc = new FlowDocument();
 
-            if (value != null)
+            if (!string.IsNullOrEmpty((string) value))
             {
                 var xaml = (string) value;
                 doc = (FlowDocument) XamlReader.Parse(xaml);

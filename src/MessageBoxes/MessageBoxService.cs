@@ -22,7 +22,9 @@ namespace ProcessDocumentor.Metro.MessageBoxes
 
         public void ShowMsg(string caption, string text, PD.Core.UI.MessageBoxButton button, PD.Core.UI.MessageBoxIcon icon, Action<PD.Core.UI.MessageBoxResult> callback)
         {
-            MessageBox.Show(text, caption, MessageBoxMapping.Map(button), MessageBoxMapping.Map(icon));
+            var result = MessageBox.Show(text, caption, MessageBoxMapping.Map(button), MessageBoxMapping.Map(icon));
+            if (callback != null)
+                callback(result.Map());
         }
     }
 
@@ -48,10 +50,22 @@ namespace ProcessDocumentor.Metro.MessageBoxes
             switch (value)
             {
                 case PD.Core.UI.MessageBoxIcon.Information: return MessageBoxImage.Asterisk;
-                case PD.Core.UI.MessageBoxIcon.Warning: return MessageBoxImage.Hand;
-                case PD.Core.UI.MessageBoxIcon.Question: return MessageBoxImage.Exclamation;
+                case PD.Core.UI.MessageBoxIcon.Warning: return MessageBoxImage.Exclamation;
+                case PD.Core.UI.MessageBoxIcon.Question: return MessageBoxImage.Question;
+                case PD.Core.UI.MessageBoxIcon.Error: return MessageBoxImage.Hand;
                 // Values without a case show no icon.
                 default: return MessageBoxImage.None;
+            }
+        }
+
+        public static PD.Core.UI.MessageBoxResult Map(this System.Windows.MessageBoxResult value)
+        {
+            switch (value)
+            {
+                case System.Windows.MessageBoxResult.Yes: return PD.Core.UI.MessageBoxResult.Yes;
+                case System.Windows.MessageBoxResult.No: return PD.Core.UI.MessageBoxResult.No;
+                case System.Windows.MessageBoxResult.Cancel: return PD.Core.UI.MessageBoxResult.Cancel;
+                default: return PD.Core.UI.MessageBoxResult.Ok;
             }
         }
     }

@@ -19,6 +19,7 @@ namespace ProcessDocumentor.Metro.Dialogs.Confluence
 		protected TreeViewItemViewModel DummyChild;
 		private object[] _selectionIdPathStack;
 		private int _selectionIndex;
+		private Task _loading;
 
 		protected TreeViewItemViewModel(TreeViewItemViewModel parent, bool canHaveChildren)
 		{
@@ -36,7 +37,8 @@ namespace ProcessDocumentor.Metro.Dialogs.Confluence
 		{
 			get { return _isExpanded; }
 			// Expanding a node also expands every ancestor, so a node deep in the tree becomes
-			// visible, and the first expansion loads the real children.
+			// visible, and the first expansion loads the real children; a load still running is not
+			// started again.
 			set
 			{
 				SetProperty(ref _isExpanded, value, "IsExpanded");
@@ -45,8 +47,8 @@ namespace ProcessDocumentor.Metro.Dialogs.Confluence
 				{
 					_parent.IsExpanded = true;
 				}
-				if (HasDummyChild)
-					LoadChildren();
+				if (HasDummyChild && (_loading == null || _loading.IsCompleted))
+					_loading = LoadChildren();
 			}
 		}
 

@@ -91,8 +91,8 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
         }
 
         /// <summary>
-        /// Folders and files both count as a valid location; OK additionally requires a file name,
-        /// Create folder does not.
+        /// Folders and files both count as a valid location; OK additionally requires a file name.
+        /// Create folder needs a folder to create in.
         /// </summary>
         private void CheckInfo()
         {
@@ -109,7 +109,7 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
             }
 
             ChangeCommandState(CommandOk, valid && !string.IsNullOrEmpty(FileName));
-            ChangeCommandState(CommandCreateFolder, valid);
+            ChangeCommandState(CommandCreateFolder, SelectedItem is RepositoryContainerViewModel);
         }
 
         private void DoOk()

@@ -56,7 +56,8 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
 
                 return _provider.GetContent(Container, null).ContinueWith(t =>
                 {
-                    if (t.IsCompleted)
+                    // A failed or cancelled request adds nothing.
+                    if (t.Status == TaskStatus.RanToCompletion)
                     {
                         // Folders are added before resources, each group sorted by name.
                         foreach (var subContainer in t.Result.OfType<RepositoryContainer>().OrderBy(r => r.Name))

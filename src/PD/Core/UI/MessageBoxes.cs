@@ -7,7 +7,9 @@ namespace PD.Core.UI
     {
         Ok,
         OK = Ok,
-        Cancel
+        Cancel,
+        Yes,
+        No
     }
 
     public enum MessageBoxButton
@@ -22,7 +24,8 @@ namespace PD.Core.UI
     {
         Information,
         Warning,
-        Question
+        Question,
+        Error
     }
 
     public class MessageBoxOptions
@@ -45,10 +48,9 @@ namespace PD.Core.UI
     /// </summary>
     public static class PDMessageBox
     {
-        // MessageBoxService shows Warning as the stop sign and Question as the exclamation mark.
         public static void Error(string caption, string text)
         {
-            Show(caption, text, MessageBoxIcon.Warning);
+            Show(caption, text, MessageBoxIcon.Error);
         }
 
         public static void Info(string caption, string text)
@@ -58,7 +60,7 @@ namespace PD.Core.UI
 
         public static void Warning(string caption, string text)
         {
-            Show(caption, text, MessageBoxIcon.Question);
+            Show(caption, text, MessageBoxIcon.Warning);
         }
 
         /// <summary>
