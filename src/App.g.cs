@@ -69,7 +69,12 @@ namespace ProcessDocumentor.Metro {
 
         private void RunApplication(Task task)
         {
-            RunNormalApplication();
+            // A failed start-up is thrown again on the dispatcher, where OnUnhandledException logs
+            // it, tells the user and ends the program.
+            if (task.IsFaulted)
+                Dispatcher.BeginInvoke(new Action(task.Wait));
+            else
+                RunNormalApplication();
         }
 
         private void RunNormalApplication()
@@ -204,6 +209,8 @@ namespace ProcessDocumentor.Metro {
 
         private void InitializeEnvironmentSync(Task task)
         {
+            // The background part's failure is passed on to RunApplication.
+            task.Wait();
             var inputCaptureManager = new InputCaptureManager();
             IoC.Register<IRecordingController>(inputCaptureManager);
             IoC.Register<IHotkeyController>(inputCaptureManager);

@@ -207,9 +207,11 @@ namespace ProcessDocumentor.Metro
                         }
 
                         // Reuses DoSave with a default message, which holds the ShowDialog value
-                        // its constructor gives it. The close continues afterwards whatever the
-                        // save result.
+                        // its constructor gives it. A save that failed leaves the document dirty,
+                        // and the close is abandoned so nothing is lost.
                         DoSave(new DoSaveMessage());
+                        if (Global.CurrentDocument.IsDirty)
+                            return false;
                     }
                     else if (mbr == MessageBoxResult.Cancel)
                     {
@@ -285,9 +287,17 @@ namespace ProcessDocumentor.Metro
                             "msg.ui.documentsaving",
                             new Messages.UI.DocumentSavingMessage());
 
-                        // In the dialog paths the result of Save is not checked, and IsDirty is
-                        // cleared whatever it returns.
-                        storage.Save(currentDoc, saveFileDialog.FileName, DocumentVersion.Current);
+                        // A failed save keeps the document dirty and reports the failure, as the
+                        // plain save does.
+                        if (!storage.Save(currentDoc, saveFileDialog.FileName, DocumentVersion.Current))
+                        {
+                            MessageBox.Show("Could not save the file to given location.", "StepShot",
+                                MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            _messenger.Publish<Messages.UI.DocumentSavedMessage>(
+                                "msg.ui.documentsaved",
+                                new Messages.UI.DocumentSavedMessage { IsFailed = true });
+                            return;
+                        }
 
                         Global.CurrentDocument.Path = saveFileDialog.FileName;
                         Global.CurrentDocument.IsDirty = false;
@@ -303,9 +313,8 @@ namespace ProcessDocumentor.Metro
                         "msg.ui.documentsaving",
                         new Messages.UI.DocumentSavingMessage());
 
-                    // Only the plain save checks the Save result. On failure the document stays
-                    // dirty and DocumentSavedMessage is still sent, with IsFailed set, so
-                    // listeners waiting for the save can finish.
+                    // On failure the document stays dirty and DocumentSavedMessage is still sent,
+                    // with IsFailed set, so listeners waiting for the save can finish.
                     if (!storage.Save(ModelMapper.Map(Global.CurrentDocument), Global.CurrentDocument.Path, DocumentVersion.Current))
                     {
                         MessageBox.Show("Could not save the file to given location.", "StepShot",
@@ -348,7 +357,15 @@ namespace ProcessDocumentor.Metro
                             "msg.ui.documentsaving",
                             new Messages.UI.DocumentSavingMessage());
 
-                        storage.Save(currentDoc, saveFileDialog.FileName, DocumentVersion.Current);
+                        if (!storage.Save(currentDoc, saveFileDialog.FileName, DocumentVersion.Current))
+                        {
+                            MessageBox.Show("Could not save the file to given location.", "StepShot",
+                                MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            _messenger.Publish<Messages.UI.DocumentSavedMessage>(
+                                "msg.ui.documentsaved",
+                                new Messages.UI.DocumentSavedMessage { IsFailed = true });
+                            return;
+                        }
 
                         Global.CurrentDocument.Path = saveFileDialog.FileName;
                         Global.CurrentDocument.IsDirty = false;
@@ -546,9 +563,9 @@ namespace ProcessDocumentor.Metro
         /// </summary>
         private void DoRemoveSlide(DoRemoveSlideMessage e)
         {
-            // Counts entries of e.Slides whose runtime type is not SlideEmptyModel. This count is
-            // shown in the confirmation and notification texts.
-            int slidesCount = e.Slides.Count(q => (q).GetType() != typeof(SlideEmptyModel));
+            // Counts the real slides of the document that e.Slides names. This count is shown in
+            // the confirmation and notification texts.
+            int slidesCount = Global.CurrentDocument.Slides.FilterOnlyActualSlides().Count(s => e.Slides.Contains(s.Id));
             if (slidesCount == 0)
                 return;
 
@@ -566,11 +583,12 @@ namespace ProcessDocumentor.Metro
             // The next selection is worked out before anything is removed, while the ids are still
             // in the list.
             var slideIds = slides.FilterOnlyActualSlides().Select(s => s.Id).ToList();
-            // Picks the real slide after the position of the largest selected id. If that runs
-            // past the end, it picks the last id not being removed. A result of int.MinValue (the
-            // unset id; 0 is a real one) means none is left, and the selection is cleared.
+            // Picks the first real slide not being removed after the position of the largest
+            // selected id. If there is none, it picks the last id not being removed. A result of
+            // int.MinValue (the unset id; 0 is a real one) means none is left, and the selection is
+            // cleared.
             int indexOfMax = slideIds.IndexOf(e.Slides.Max()) + 1;
-            int newSelectedSlide = indexOfMax < slideIds.Count ? slideIds[indexOfMax] : slideIds.Except(e.Slides).DefaultIfEmpty(int.MinValue).Last();
+            int newSelectedSlide = slideIds.Skip(indexOfMax).Except(e.Slides).DefaultIfEmpty(slideIds.Except(e.Slides).DefaultIfEmpty(int.MinValue).Last()).First();
 
             var toRemove = slides.Where(s => e.Slides.Contains(s.Id)).ToArray();
 
@@ -862,8 +880,8 @@ namespace ProcessDocumentor.Metro
                 {
                     var removedSlides = new List<Tuple<int?, SlideModel>>();
 
-                    // Reads i.Section.Id on every item, so every slide must have a section here.
-                    var toRemove = slides.Where(i => e.Sections.Contains(i.Section.Id)).ToArray();
+                    // Unsectioned slides belong to no section to remove.
+                    var toRemove = slides.Where(i => i.Section != null && e.Sections.Contains(i.Section.Id)).ToArray();
                     foreach (var slide in toRemove)
                     {
                         // Records removals in reverse order, the same way as DoRemoveSlide, so
@@ -999,15 +1017,14 @@ namespace ProcessDocumentor.Metro
             else
             {
                 // All-sections mode. Title, first index and real slide ids of each group are saved
-                // for undo before anything changes.
-                var sections = slides.Select(s => s.Section).Distinct().ToArray();
+                // for undo before anything changes; unsectioned slides form no section.
+                var sections = slides.Select(s => s.Section).Where(s => s != null).Distinct().ToArray();
                 var removedSectionsAt = new List<Tuple<int, string, int[]>>();
-                foreach (var section in slides.GroupBy(s => s.Section))
+                foreach (var section in slides.GroupBy(s => s.Section).Where(g => g.Key != null))
                 {
                     var slideIds = section.FilterOnlyActualSlides().Select(s => s.Id).ToArray();
                     var actualSection = section.Key;
                     var indexOfSectionFirst = slides.IndexOf(slides.First(s => s.Section == actualSection));
-                    // Reads Title on every group key, so every item must have a section here.
                     var sectionName = actualSection.Title;
                     removedSectionsAt.Add(new Tuple<int, string, int[]>(indexOfSectionFirst, sectionName, slideIds));
                 }
@@ -1213,12 +1230,12 @@ namespace ProcessDocumentor.Metro
             PD.Core.BaseImageOperations.BitmapSourceFileProvider.SaveImage(path, b);
             var oldPath = slide.Image.Path;
             slide.Image.Path = path;
-            // The shift uses the requested rectangle, not the clamped one. A crop starting at (50,
-            // 30) moves drawings by (-50, -30).
-            var offset = new Point(-e.Rect.X, -e.Rect.Y);
+            // The shift uses the clamped rectangle the image was cropped from. A crop starting at
+            // (50, 30) moves drawings by (-50, -30).
+            var offset = new Point(-rect.X, -rect.Y);
             _messenger.Publish<PD.Core.Messages.Drawings.DoRepositionDrawingsMessage>(
                 "msg.drawings.dorepositiondrawings",
-                new PD.Core.Messages.Drawings.DoRepositionDrawingsMessage(new Point(-e.Rect.X, -e.Rect.Y)));
+                new PD.Core.Messages.Drawings.DoRepositionDrawingsMessage(offset));
 
             _messenger.Publish<Messages.UI.DoSelectSlideMessage>(
                 "msg.ui.doselectslide", new Messages.UI.DoSelectSlideMessage(new[] { slide.Id }));
@@ -1235,7 +1252,7 @@ namespace ProcessDocumentor.Metro
                 // Undo moves the drawings back by the same amount with the opposite sign.
                 _messenger.Publish<PD.Core.Messages.Drawings.DoRepositionDrawingsMessage>(
                     "msg.drawings.dorepositiondrawings",
-                    new PD.Core.Messages.Drawings.DoRepositionDrawingsMessage(new Point(e.Rect.X, e.Rect.Y)));
+                    new PD.Core.Messages.Drawings.DoRepositionDrawingsMessage(new Point(rect.X, rect.Y)));
             },
             () =>
             {

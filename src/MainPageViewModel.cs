@@ -853,6 +853,10 @@ namespace ProcessDocumentor.Metro
         /// </summary>
         private void SingleReplaceCapture(CaptureType captureType)
         {
+            // With no slide selected there is no image to replace.
+            if (Slide == null)
+                return;
+
             var state = Application.Current.MainWindow.WindowState;
             Application.Current.MainWindow.WindowState = WindowState.Minimized;
             WinForms.Application.DoEvents();

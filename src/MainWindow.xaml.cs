@@ -24,7 +24,8 @@ namespace ProcessDocumentor.Metro
             // that is not a PageBase is skipped.
             mainframe.NavigationService.Navigating += (sender, args) =>
             {
-                var page = args.Content as PageBase;
+                // The frame still shows the page being left; args.Content is the one arrived at.
+                var page = mainframe.Content as PageBase;
                 if (page != null)
                     page.Model.OnNavigatingFrom();
             };

@@ -133,8 +133,13 @@ namespace ProcessDocumentor.Metro
             })
             .ContinueWith(t =>
             {
-                // Runs on the UI thread through the captured context. If the read threw, doc is
-                // still null and this line fails.
+                // Runs on the UI thread through the captured context. A read that failed leaves
+                // doc null: the busy state ends and the failure is shown.
+                if (doc == null)
+                {
+                    ShowCouldNotOpen();
+                    return;
+                }
                 doc.Path = String.Empty;
 
                 var openMessage = new DoOpenMessage(DoOpenMessage.OpenMode.Existing)
@@ -145,6 +150,12 @@ namespace ProcessDocumentor.Metro
                 _messenger.Publish("msg.ui.globalbusyend");
             },
             TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        private void ShowCouldNotOpen()
+        {
+            _messenger.Publish("msg.ui.globalbusyend");
+            MessageBox.Show("Error occurred while opening the file. Seems like file is corrupted.", "Error", MessageBoxButton.OK);
         }
 
         private void OpenDocument()
@@ -230,6 +241,11 @@ namespace ProcessDocumentor.Metro
                             })
                             .ContinueWith(t =>
                             {
+                                if (doc == null)
+                                {
+                                    ShowCouldNotOpen();
+                                    return;
+                                }
                                 // The path is cleared so a save asks for a new location instead of
                                 // writing over the backup.
                                 doc.Path = String.Empty;

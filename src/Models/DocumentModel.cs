@@ -80,7 +80,7 @@ namespace ProcessDocumentor.Metro.Models
         public DocumentVersion SaveVersion
         {
             get { return _saveVersion; }
-            set { SetProperty(ref _saveVersion, value, "Version"); }
+            set { SetProperty(ref _saveVersion, value, "SaveVersion"); }
         }
 
         public ObservableCollection<SlideModel> Slides { get; set; }
@@ -106,49 +106,7 @@ namespace ProcessDocumentor.Metro.Models
         {
             PropertyChanged += OnChanged;
 
-            foreach (SlideModel slide in Slides)
-            {
-                slide.PropertyChanged += OnSlideChanged;
-            }
-
-            Slides.CollectionChanged += (sender, args) =>
-            {
-                IsDirty = true;
-
-                //attach slide change events.
-                if (args.NewItems != null)
-                {
-                    foreach (var slide in args.NewItems.OfType<SlideModel>())
-                    {
-                        // A slide may have no image yet; OnSlideChanged subscribes one assigned
-                        // later via the "Image" notice.
-                        if (slide.Image != null)
-                        {
-                            slide.Image.PropertyChanged += OnImageChanged;
-                        }
-                        slide.PropertyChanged += OnSlideChanged;
-
-                        slide.Drawings.CollectionChanged += OnDrawingsChanged;
-                    }
-                }
-
-                if (args.OldItems != null)
-                {
-                    //remove slide change events
-                    foreach (var slide in args.OldItems.OfType<SlideModel>())
-                    {
-                        if (slide.Image != null)
-                        {
-                            slide.Image.PropertyChanged -= OnImageChanged;
-                        }
-
-                        slide.PropertyChanged -= OnSlideChanged;
-
-                        slide.Drawings.CollectionChanged -= OnDrawingsChanged;
-                    }
-                }
-
-            };
+            Slides.CollectionChanged += OnSlidesChanged;
 
             //attach image, slide and line change events.
             foreach (var slide in Slides)
@@ -169,10 +127,54 @@ namespace ProcessDocumentor.Metro.Models
         public void DisableChangeTracking()
         {
             PropertyChanged -= OnChanged;
+            Slides.CollectionChanged -= OnSlidesChanged;
 
             foreach (SlideModel slide in Slides)
             {
+                if (slide.Image != null)
+                {
+                    slide.Image.PropertyChanged -= OnImageChanged;
+                }
                 slide.PropertyChanged -= OnSlideChanged;
+                slide.Drawings.CollectionChanged -= OnDrawingsChanged;
+            }
+        }
+
+        private void OnSlidesChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            IsDirty = true;
+
+            //attach slide change events.
+            if (args.NewItems != null)
+            {
+                foreach (var slide in args.NewItems.OfType<SlideModel>())
+                {
+                    // A slide may have no image yet; OnSlideChanged subscribes one assigned
+                    // later via the "Image" notice.
+                    if (slide.Image != null)
+                    {
+                        slide.Image.PropertyChanged += OnImageChanged;
+                    }
+                    slide.PropertyChanged += OnSlideChanged;
+
+                    slide.Drawings.CollectionChanged += OnDrawingsChanged;
+                }
+            }
+
+            if (args.OldItems != null)
+            {
+                //remove slide change events
+                foreach (var slide in args.OldItems.OfType<SlideModel>())
+                {
+                    if (slide.Image != null)
+                    {
+                        slide.Image.PropertyChanged -= OnImageChanged;
+                    }
+
+                    slide.PropertyChanged -= OnSlideChanged;
+
+                    slide.Drawings.CollectionChanged -= OnDrawingsChanged;
+                }
             }
         }
 

@@ -138,9 +138,9 @@ namespace ProcessDocumentor.Metro.Models
         public static Document Map(this DocumentModel model)
         {
             List<Section> sectionsCopy = new List<Section>();
-            // If any slide has no section, all slides go into one untitled section and every other
-            // section title is dropped.
-            if (model.Slides.Any(s => s.Section == null))
+            // If no slide has a section, all slides go into one untitled section; otherwise the
+            // unsectioned slides form the untitled section beside the others.
+            if (model.Slides.Any() && model.Slides.All(s => s.Section == null))
             {
                 // Placeholders are dropped here too, or they would reopen as blank slides.
                 sectionsCopy.Add(new Section { IsDefault = true, Slides = model.Slides.Where(s => !(s is SlideEmptyModel)).Select(Map).ToArray() });
@@ -149,7 +149,7 @@ namespace ProcessDocumentor.Metro.Models
             {
                 foreach (var modelSection in model.Slides.GroupBy(s => s.Section))
                 {
-                    var newSection = Map(modelSection.Key);
+                    var newSection = modelSection.Key == null ? new Section { IsDefault = true } : Map(modelSection.Key);
                     // Placeholders exist only to keep empty sections visible; a section holding
                     // only a placeholder is saved with zero slides.
                     var slides = modelSection.Where(s => !(s is SlideEmptyModel)).Select(Map);

@@ -48,8 +48,8 @@ namespace ProcessDocumentor.Metro.Services
 
         public void Load()
         {
-            // One failing entry stops the rest: types after it are never registered, and later Get
-            // calls for them throw.
+            // A stored entry that can't be read leaves only its own type unregistered (ReadSettings);
+            // a second Load stops at the first duplicate.
             try
             {
                 ReadSettings<AppSettings.General>(Settings.Default.AppSettings_General);
@@ -150,7 +150,19 @@ namespace ProcessDocumentor.Metro.Services
             // instead.
             if (!String.IsNullOrEmpty(setting))
             {
-                T settings = _converter.Deserialize<T>(setting);
+                T settings;
+                try
+                {
+                    settings = _converter.Deserialize<T>(setting);
+                }
+                catch (Exception ex)
+                {
+                    // A corrupt entry, or one of an older format, is logged and its type is not
+                    // registered, so Get for it throws; the types after it still load.
+                    SystemLog.Instance.WarnFormat("SettingsManager.Load(): {0}", typeof(T).Name);
+                    SystemLog.Instance.Error(ex);
+                    return null;
+                }
                 // Add, not assignment: reading the same type twice throws.
                 _settings.Add(typeof(T), settings);
 

@@ -201,6 +201,12 @@ namespace StepsToReproduce.Tests
 
             Open("S1:A", "S2:B", "S3:");
             Check("msg.document.doremovesection", new DoRemoveSectionMessage(null), "A@,B@");
+
+            // Unsectioned slides stay as they are.
+            Open(":X", "S1:A");
+            Check("msg.document.doremovesection", new DoRemoveSectionMessage(new[] { SectionId("S1") }) { WithSlides = true }, "X@");
+            Open(":X", "S1:A");
+            Check("msg.document.doremovesection", new DoRemoveSectionMessage(null), "X@,A@");
         }
 
         [Fact]
@@ -405,14 +411,31 @@ namespace StepsToReproduce.Tests
         }
 
         [Fact]
-        public void ModelMapper_UnsectionedSlides_ReopenUnsectioned()
+        public void ModelMapper_UnsectionedSlides_ReopenUnsectioned_BesideTheSections()
         {
-            // An unsectioned slide beside an empty section: all go to the default section, the
-            // placeholder not as a slide.
-            var doc = Open(":A,B", "S2:").Map();
-            Assert.True(doc.Sections.Single().IsDefault);
-            Assert.Equal(2, doc.Sections[0].Slides.Length);
-            Assert.All(doc.Map().Slides, s => Assert.Null(s.Section));
+            // Unsectioned slides beside a named and an empty section: the placeholder is saved as
+            // no slide, and the titles stay.
+            var doc = Open(":A,B", "S1:C", "S2:").Map();
+            Assert.Equal(new[] { true, false, false }, doc.Sections.Select(s => s.IsDefault));
+            Assert.Equal(new[] { null, "S1", "S2" }, doc.Sections.Select(s => s.Title));
+            Assert.Equal(new[] { 2, 1, 0 }, doc.Sections.Select(s => s.Slides.Length));
+            Global.CurrentDocument = doc.Map();
+            Assert.Equal("A@,B@,C@S1,_@S2", Layout());
+        }
+
+        [Fact]
+        public void Close_StopsTrackingTheClosedDocument()
+        {
+            var doc = Open(":A");
+            _messenger.Publish("msg.document.doclose", new DoCloseMessage { Force = true });
+            Assert.Null(Global.CurrentDocument);
+            doc.IsDirty = false;
+
+            doc.Slides[0].Title = "B";
+            doc.Slides[0].Drawings.Add(new GraphicsRectangle());
+            doc.Slides.Add(new SlideModel());
+
+            Assert.False(doc.IsDirty);
         }
 
         [Fact]

@@ -158,6 +158,25 @@ namespace StepsToReproduce.Tests
         }
 
         [Fact]
+        public void SettingsManager_UnreadableStoredString_LeavesOnlyItsOwnType()
+        {
+            try
+            {
+                ClearStoredSettings();
+                StoredSettings.Default.AppSettings_General = "not settings";
+
+                var settings = NewLoadedSettingsManager();
+
+                Assert.Throws<InvalidOperationException>(() => settings.Get<AppSettings.General>());
+                Assert.Empty(settings.Get<AppSettings.Accounts>().ConnectedAccounts);
+            }
+            finally
+            {
+                ClearStoredSettings();
+            }
+        }
+
+        [Fact]
         public void ModelIdGenerator_ReturnedIdIsHandedOutAgain()
         {
             var queue = Guid.NewGuid().ToString();

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using Bobasoft;
 using PD.Core.Models;
 using PD.Core.PDSettings;
@@ -9,6 +11,7 @@ using PD.Outputs;
 using PD.Outputs.Job;
 using PD.Outputs.Remote.Confluence;
 using PD.Outputs.Remote.EasyDita;
+using ProcessDocumentor.Metro.Dialogs.Confluence;
 using Xunit;
 
 namespace StepsToReproduce.Tests
@@ -130,6 +133,48 @@ namespace StepsToReproduce.Tests
 
             Assert.Throws<AggregateException>(() => job.StartAsync().Wait());
             Assert.Equal("Publishing to Confluence failed: /Documentation/Gone doesn't exist on the Confluence server.", job.JobStateMsg);
+        }
+
+        [Fact]
+        public void ConfluenceBrowse_PageExpandedAgainWhileLoading_ListsItsPagesOnce()
+        {
+            var home = new ConfluencePage { Id = "Home", Title = "Home" };
+            home.Children.Add(new ConfluencePage { Id = "Home/Report", Title = "Report" });
+            var dialogThread = new QueuedContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(dialogThread);
+            try
+            {
+                var node = new SpaceResourceViewModel(null, home, null, true);
+                node.IsExpanded = true;
+                node.IsExpanded = false;
+                node.IsExpanded = true;
+
+                // A second load would queue its own continuation.
+                SpinWait.SpinUntil(() => dialogThread.Work.Count > 1, 500);
+                Action work;
+                while (dialogThread.Work.TryDequeue(out work))
+                    work();
+
+                Assert.Equal("Home/Report", Assert.Single(node.Children).Id);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>
+        /// Holds what is posted to it until the test runs it, as a dialog's UI thread would.
+        /// </summary>
+        private class QueuedContext : SynchronizationContext
+        {
+            public readonly ConcurrentQueue<Action> Work = new ConcurrentQueue<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Work.Enqueue(() => d(state));
+            }
         }
 
         [Fact]
