@@ -25,7 +25,7 @@ namespace ProcessDocumentor.Metro
             mainframe.NavigationService.Navigating += (sender, args) =>
             {
                 // The frame still shows the page being left; args.Content is the one arrived at.
-                var page = mainframe.Content as PageBase;
+                var page = mainframe.NavigationService.Content as PageBase;
                 if (page != null)
                     page.Model.OnNavigatingFrom();
             };
