@@ -171,8 +171,7 @@ namespace ProcessDocumentor.Metro
                 _messenger.Publish<Messages.UI.DocumentOpeningMessage>("msg.ui.documentopening",
                     new Messages.UI.DocumentOpeningMessage());
 
-                Document currentDoc = e.Document;
-                Global.CurrentDocument = ProcessDocumentor.Metro.Models.ModelMapper.Map(currentDoc);
+                Global.CurrentDocument = ProcessDocumentor.Metro.Models.ModelMapper.Map(e.Document);
                 Global.CurrentDocument.EnableChangeTracking();
 
                 _messenger.Publish<Messages.UI.DocumentOpenedMessage>("msg.ui.documentopened",
@@ -379,10 +378,9 @@ namespace ProcessDocumentor.Metro
                 {
                     // A never-saved document has no path to save to, so the UI moves to the Save
                     // As page instead.
-                    var msg = new Messages.UINavigation.GoToFileMenuMessage(
-                            FileMenuPageType.SaveAs);
                     _messenger.Publish(
-                        "msg.uinav.gotofilemenu", msg);
+                        "msg.uinav.gotofilemenu", new Messages.UINavigation.GoToFileMenuMessage(
+                            FileMenuPageType.SaveAs));
                 }
             }
         }
@@ -445,8 +443,7 @@ namespace ProcessDocumentor.Metro
             // dialog and the notification.
             var action = new GenericUndoAction(() =>
             {
-                DoRemoveSlideMessage DoRSM = new DoRemoveSlideMessage(e.Slides.Select(s => s.Item2.Id).ToArray(), false) { IsUndo = true };
-                _messenger.Publish("msg.document.doremoveslide", DoRSM);
+                _messenger.Publish("msg.document.doremoveslide", new DoRemoveSlideMessage(e.Slides.Select(s => s.Item2.Id).ToArray(), false) { IsUndo = true });
             },
             () =>
             {
@@ -522,8 +519,7 @@ namespace ProcessDocumentor.Metro
             // The slide instance is captured so undo removes it by its current id.
             var action = new GenericUndoAction(() =>
             {
-                DoRemoveSlideMessage RSM = new DoRemoveSlideMessage(new[] { slideForUndo.Id }, false) { IsUndo = true };
-                _messenger.Publish("msg.document.doremoveslide", RSM);
+                _messenger.Publish("msg.document.doremoveslide", new DoRemoveSlideMessage(new[] { slideForUndo.Id }, false) { IsUndo = true });
             },
             () =>
             {
@@ -639,8 +635,7 @@ namespace ProcessDocumentor.Metro
 
             var action = new GenericUndoAction(() =>
             {
-                DoAddSlideMessage AddSM = new DoAddSlideMessage(deleted1) { IsUndo = true };
-                _messenger.Publish("msg.document.doaddslide", AddSM);
+                _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(deleted1) { IsUndo = true });
             },
             () =>
             {
@@ -689,8 +684,7 @@ namespace ProcessDocumentor.Metro
             // Undo removes the clones and selects the source slides again.
             var action = new GenericUndoAction(() =>
             {
-                DoRemoveSlideMessage DoRSM = new DoRemoveSlideMessage(cloneids, false) { IsUndo = true };
-                _messenger.Publish("msg.document.doremoveslide", DoRSM);
+                _messenger.Publish("msg.document.doremoveslide", new DoRemoveSlideMessage(cloneids, false) { IsUndo = true });
                 _messenger.Publish<Messages.UI.DoSelectSlideMessage>("msg.ui.doselectslide",
                         new Messages.UI.DoSelectSlideMessage(ids));
             },
@@ -821,8 +815,7 @@ namespace ProcessDocumentor.Metro
                     // first, then the user's section.
                     foreach (var item in sectionsForUndo.AsEnumerable().Reverse())
                     {
-                        DoRemoveSectionMessage msgy = new DoRemoveSectionMessage(new[] { item }) { IsUndo = true };
-                        _messenger.Publish("msg.document.doremovesection", msgy);
+                        _messenger.Publish("msg.document.doremovesection", new DoRemoveSectionMessage(new[] { item }) { IsUndo = true });
                     }
                 },
                 () =>
@@ -853,8 +846,7 @@ namespace ProcessDocumentor.Metro
                 // preceding section or leaves them unsectioned.
                 var action = new GenericUndoAction(() =>
                 {
-                    DoRemoveSectionMessage rsm = new DoRemoveSectionMessage(new[] { section.Id }) { IsUndo = true };
-                    _messenger.Publish("msg.document.doremovesection", rsm);
+                    _messenger.Publish("msg.document.doremovesection", new DoRemoveSectionMessage(new[] { section.Id }) { IsUndo = true });
                 },
                 () =>
                 {
@@ -904,8 +896,7 @@ namespace ProcessDocumentor.Metro
                     // new ids, because the old ones were returned above.
                     var action1 = new GenericUndoAction(() =>
                     {
-                        var dam = new DoAddSlideMessage(removedSlides.ToArray());
-                        _messenger.Publish("msg.document.doaddslide", dam);
+                        _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(removedSlides.ToArray()));
                     },
                     () =>
                     {
@@ -933,8 +924,7 @@ namespace ProcessDocumentor.Metro
 
                         var action = new GenericUndoAction(() =>
                         {
-                            var dam = new DoAddSlideMessage(new[] { new Tuple<int?, SlideModel>(0, firstSlideInSection) });
-                            _messenger.Publish("msg.document.doaddslide", dam);
+                            _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(new[] { new Tuple<int?, SlideModel>(0, firstSlideInSection) }));
                         },
                             () =>
                         {
@@ -991,10 +981,10 @@ namespace ProcessDocumentor.Metro
                             // Undo rebuilds the section. With no real slides it becomes a
                             // placeholder at the old index. Otherwise the same slide ids are
                             // grouped under the old title.
-                            var dam = slideIds.Count == 0
+                            var addSectionMessage = slideIds.Count == 0
                                 ? new DoAddSectionMessage(sectionIndex, sectionTitle, true)
                                 : new DoAddSectionMessage(sectionTitle, slideIds.ToArray());
-                            _messenger.Publish("msg.document.doaddsection", dam);
+                            _messenger.Publish("msg.document.doaddsection", addSectionMessage);
                             if (placeholder != null)
                                 Global.CurrentDocument.Slides.Insert(placeholderIndex, placeholder);
                         },
@@ -1121,8 +1111,7 @@ namespace ProcessDocumentor.Metro
 
             var action = new GenericUndoAction(() =>
             {
-                DoRenameSectionMessage nsm = new DoRenameSectionMessage(e.SectionId, e.To, e.From) { IsUndo = true };
-                _messenger.Publish("msg.document.dorenamesection", nsm);
+                _messenger.Publish("msg.document.dorenamesection", new DoRenameSectionMessage(e.SectionId, e.To, e.From) { IsUndo = true });
             },
             () =>
             {
@@ -1655,11 +1644,9 @@ namespace ProcessDocumentor.Metro
             _messenger.Publish<Messages.UI.DoSelectSlideMessage>("msg.ui.doselectslide",
                 new Messages.UI.DoSelectSlideMessage(added.Select(s => s.Id).ToArray()));
 
-            var sls = added;
             var action = new GenericUndoAction(() =>
             {
-                DoRemoveSlideMessage RSM = new DoRemoveSlideMessage(sls.Select(s => s.Id).ToArray(), false) { IsUndo = true };
-                _messenger.Publish("msg.document.doremoveslide", RSM);
+                _messenger.Publish("msg.document.doremoveslide", new DoRemoveSlideMessage(added.Select(s => s.Id).ToArray(), false) { IsUndo = true });
             },
             () =>
             {
