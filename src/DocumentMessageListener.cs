@@ -631,11 +631,11 @@ namespace ProcessDocumentor.Metro
             }
 
             // Snapshot for the undo closure, so later changes to the list cannot affect it.
-            var deleted1 = deleted.ToArray();
+            var deletedSnapshot = deleted.ToArray();
 
             var action = new GenericUndoAction(() =>
             {
-                _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(deleted1) { IsUndo = true });
+                _messenger.Publish("msg.document.doaddslide", new DoAddSlideMessage(deletedSnapshot) { IsUndo = true });
             },
             () =>
             {
@@ -786,11 +786,11 @@ namespace ProcessDocumentor.Metro
                         // The auto section is recorded too, so undo removes it along with the
                         // section the user asked for.
                         sectionsForUndo.Add(autoTitleSection.Id);
-                        var slides1 = new List<SlideModel>();
-                        int i0 = slides.IndexOf(unsectionedModel);
-                        for (int q = 0; q <= i0; q++)
-                            slides1.Add(slides[q]);
-                        foreach (var s in slides1)
+                        var slidesToReassign = new List<SlideModel>();
+                        int lastUnsectionedIndex = slides.IndexOf(unsectionedModel);
+                        for (int q = 0; q <= lastUnsectionedIndex; q++)
+                            slidesToReassign.Add(slides[q]);
+                        foreach (var s in slidesToReassign)
                         {
                             int ii = slides.IndexOf(s);
                             slides.Remove(s);
@@ -1199,24 +1199,24 @@ namespace ProcessDocumentor.Metro
             var slideId = Global.SelectedSlide.Id;
             var slide = Global.SelectedSlide;
             Rect rect = e.Rect;
-            BitmapSource b = PD.Core.BaseImageOperations.BitmapSourceFileProvider.LoadImage(slide.Image.Path);
+            BitmapSource bitmap = PD.Core.BaseImageOperations.BitmapSourceFileProvider.LoadImage(slide.Image.Path);
 
             // Clamps the rectangle to the image. For example, a 800x600 image with X=-10 and
             // Width=900 gives X=0 and Width=800. A negative width or height is not corrected.
             if (rect.X < 0) rect.X = 0;
             if (rect.Y < 0) rect.Y = 0;
-            double dx = b.Width - rect.X;
-            double dy = b.Height - rect.Y;
+            double dx = bitmap.Width - rect.X;
+            double dy = bitmap.Height - rect.Y;
             if (rect.Width > dx) rect.Width = dx;
             if (rect.Height > dy) rect.Height = dy;
 
             // Int32Rect truncates, so 10.7 becomes 10. A rectangle with zero size makes
             // CroppedBitmap throw.
-            b = new CroppedBitmap(b, new Int32Rect((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height));
+            bitmap = new CroppedBitmap(bitmap, new Int32Rect((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height));
 
             var path = _gsettings.GenerateTempFileName("", "png");
             // The original file is left alone, so undo only has to restore the old path.
-            PD.Core.BaseImageOperations.BitmapSourceFileProvider.SaveImage(path, b);
+            PD.Core.BaseImageOperations.BitmapSourceFileProvider.SaveImage(path, bitmap);
             var oldPath = slide.Image.Path;
             slide.Image.Path = path;
             // The shift uses the clamped rectangle the image was cropped from. A crop starting at
@@ -1386,14 +1386,14 @@ namespace ProcessDocumentor.Metro
                             slides.First(slide => slide.Id == s.SlideId),
                             s.PreviousSectionId.HasValue ? sections.First(sec => sec.Id == s.PreviousSectionId) : null))
                         .ToArray();
-                var slidesMovedOriginaly = e.Slides.Select(
+                var slidesAtNewPosition = e.Slides.Select(
                         s => new Tuple<SlideModel, SlideSectionModel, int>(
                             slides.First(slide => slide.Id == s.SlideId),
                             s.NewSectionId.HasValue ? sections.First(sec => sec.Id == s.NewSectionId) : null,
                             s.NewIndex))
                         .ToArray();
                 RemoveSlidesFromSource(slidesMoved, slides);
-                AddSlidesToSourceOnRedo(slidesMovedOriginaly, slides);
+                AddSlidesToSourceOnRedo(slidesAtNewPosition, slides);
                 _messenger.Publish<Messages.UI.DoSelectSlideMessage>("msg.ui.doselectslide",
                     new Messages.UI.DoSelectSlideMessage(e.Slides.Select(v => v.Slide.Id).ToArray()));
             }) { Name = "SlideMoved" };
@@ -1447,9 +1447,9 @@ namespace ProcessDocumentor.Metro
                 source.Insert(slide.Item3, slide.Item1);
 
                 var seEmptyModels = source.Where(s => s.Section == section && s is SlideEmptyModel).ToArray();
-                foreach (var slide1 in seEmptyModels)
+                foreach (var placeholder in seEmptyModels)
                 {
-                    source.Remove(slide1);
+                    source.Remove(placeholder);
                 }
             }
         }
@@ -1476,9 +1476,9 @@ namespace ProcessDocumentor.Metro
                     }
                 }
             }
-            catch (Exception ecx)
+            catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine(ecx.Message);
+                System.Diagnostics.Debug.WriteLine(ex.Message);
                 throw;
             }
         }
