@@ -311,9 +311,9 @@ namespace ProcessDocumentor.Metro
         /// </summary>
         private void OnCaptureChanged()
         {
-            var s = _settings.Get<Layout>();
-            s.RecordingType = (CaptureType)Enum.Parse(typeof(CaptureType), GetValue<string>(ValueRecordingType), true);
-            s.CapturingType = (CaptureType)Enum.Parse(typeof(CaptureType), GetValue<string>(ValueCapturingType), true);
+            var layout = _settings.Get<Layout>();
+            layout.RecordingType = (CaptureType)Enum.Parse(typeof(CaptureType), GetValue<string>(ValueRecordingType), true);
+            layout.CapturingType = (CaptureType)Enum.Parse(typeof(CaptureType), GetValue<string>(ValueCapturingType), true);
         }
 
         /// <summary>
@@ -417,11 +417,11 @@ namespace ProcessDocumentor.Metro
         /// text if no newer notification has replaced it, so an older timeout cannot wipe a newer
         /// message.
         /// </summary>
-        void OnNewNotification(ApplicationNotificationMessage obj)
+        void OnNewNotification(ApplicationNotificationMessage message)
         {
             var id = Guid.NewGuid().ToString();
             _latestNotificationID = id;
-            SetValue<string>(ValueStatusNotificatuion, obj.Notification);
+            SetValue<string>(ValueStatusNotificatuion, message.Notification);
             var timer = new WinForms.Timer();
             timer.Tick += (sender, args) =>
                 {
@@ -434,7 +434,7 @@ namespace ProcessDocumentor.Metro
                 };
             // The interval comes from the message. Timer.Interval throws for values of zero or
             // less.
-            timer.Interval = obj.NotificationTimeMsec;
+            timer.Interval = message.NotificationTimeMsec;
             timer.Start();
         }
 
@@ -529,7 +529,7 @@ namespace ProcessDocumentor.Metro
             SetValue<double>(ValueScale, 100.0);
         }
 
-        void OnDocumentOpened(DocumentOpenedMessage obj)
+        void OnDocumentOpened(DocumentOpenedMessage message)
         {
             Document = Global.CurrentDocument;
             Slides = Global.CurrentDocument.Slides;
@@ -552,13 +552,13 @@ namespace ProcessDocumentor.Metro
             _hotkeyController.ResumeHotkeyCapture();
         }
 
-        void OnDocumentClosed(DocumentClosedMessage obj)
+        void OnDocumentClosed(DocumentClosedMessage message)
         {
             Clear();
             _hotkeyController.PauseHotkeyCapture();
         }
 
-        void OnSlideImageChanged(SlideImageChangedMessage obj)
+        void OnSlideImageChanged(SlideImageChangedMessage message)
         {
             RefreshCommandsState();     
         }
@@ -734,22 +734,22 @@ namespace ProcessDocumentor.Metro
 
         private void DoImageSaveAs()
         {
-            var f = new WinForms.SaveFileDialog();
+            var dialog = new WinForms.SaveFileDialog();
             // The suggested name comes from the slide title. The dialog may be cancelled, and then
             // nothing is written.
-            f.FileName = FileUtility.GenerateFileName(Slide.Title, "png");
-            f.Filter = "png Image|*.png";
-            if (f.ShowDialog() != WinForms.DialogResult.OK)
+            dialog.FileName = FileUtility.GenerateFileName(Slide.Title, "png");
+            dialog.Filter = "png Image|*.png";
+            if (dialog.ShowDialog() != WinForms.DialogResult.OK)
             {
                 return;
             }
 
             // The saved file is the image with the slide's drawings rendered onto it, not the bare
             // image.
-            ImageAnnotationsRenderer.Instance.RenderImage(Slide.Image.Path, f.FileName, Slide.Drawings);
+            ImageAnnotationsRenderer.Instance.RenderImage(Slide.Image.Path, dialog.FileName, Slide.Drawings);
             
             // After saving, the file path, not the image, is put on the clipboard.
-            ClipboardHelper.CopyObjectToClipboard(f.FileName);
+            ClipboardHelper.CopyObjectToClipboard(dialog.FileName);
             _messenger.Publish("msg.notification", new ApplicationNotificationMessage { Notification = Resources.Image_was_successfully_saved__Path_was_copied_to_clipboard_ });
         }
 
@@ -985,22 +985,22 @@ namespace ProcessDocumentor.Metro
         /// </summary>
         protected void InitilizeDrawings()
         {
-            var drawings = _settings.Get<Drawing>();
+            var drawingSettings = _settings.Get<Drawing>();
 
             var drawingoptions = new DrawingOptionsModel
                                       {
                                           DrawingTool = DrawingTool.Pointer
                                       };
-            drawingoptions.FontOptions.Map(drawings.FontOptions);
-            drawingoptions.ShapeOptions.Map(drawings.ShapeOptions);
+            drawingoptions.FontOptions.Map(drawingSettings.FontOptions);
+            drawingoptions.ShapeOptions.Map(drawingSettings.ShapeOptions);
 
             // Any property change on the drawing options saves the whole settings store at once.
-            drawingoptions.PropertyChanged += ActiveColorPropertyChanged;
+            drawingoptions.PropertyChanged += DrawingOptionsPropertyChanged;
 
             DrawingOptions = drawingoptions;
         }
 
-        void ActiveColorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        void DrawingOptionsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             _settings.Save();
         }
