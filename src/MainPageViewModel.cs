@@ -482,7 +482,7 @@ namespace ProcessDocumentor.Metro
         /// </summary>
         private void OnNewSlide(NewSlideMessage e)
         {
-            Page.Dispatcher.Invoke((Action)(() =>
+            Page.Dispatcher.Invoke(() =>
                                                 {
                                                     var newSlide = Metro.Models.ModelMapper.Map(e.Slide);
                                                     var prevSlide = Slides.LastOrDefault();
@@ -503,7 +503,7 @@ namespace ProcessDocumentor.Metro
 
                                                     DoAddSlideMessage mes = new DoAddSlideMessage(param);
                                                     _messenger.Publish("msg.document.doaddslide", mes);
-                                                }));
+                                                });
         }
 
         /// <summary>
@@ -696,8 +696,7 @@ namespace ProcessDocumentor.Metro
                               DefaultExt = ".png", 
                               Filter = "Image Files|*.jpg;*.gif;*.bmp;*.png;*.jpeg"
                           };
-            var result = dlg.ShowDialog();
-            if (result == true)
+            if (dlg.ShowDialog() == true)
             {
                 try
                 {
