@@ -141,7 +141,7 @@ namespace ProcessDocumentor.Metro
             this.SetValue(ValueUpdateAvailable, true);
         }
 
-        private void OnDocumentOpened(DocumentOpenedMessage obj)
+        private void OnDocumentOpened(DocumentOpenedMessage message)
         {
             // These bindings exist only while a document is open. Closing a document clears every
             // command binding on the window.
@@ -153,7 +153,7 @@ namespace ProcessDocumentor.Metro
             RefreshDocument();
         }
 
-        private void OnDocumentClosed(DocumentClosedMessage obj)
+        private void OnDocumentClosed(DocumentClosedMessage message)
         {
             RefreshDocument();
 
@@ -176,8 +176,7 @@ namespace ProcessDocumentor.Metro
 
         private void DoSaveAs(object sender, ExecutedRoutedEventArgs e)
         {
-            var msg = new GoToFileMenuMessage(FileMenuPageType.SaveAs);
-            _messenger.Publish("msg.uinav.gotofilemenu", msg);
+            _messenger.Publish("msg.uinav.gotofilemenu", new GoToFileMenuMessage(FileMenuPageType.SaveAs));
         }
 
         private void DoSave(object sender, ExecutedRoutedEventArgs e)
@@ -241,10 +240,9 @@ namespace ProcessDocumentor.Metro
 
         private void DoMaximizeRestore()
         {
-            var windowState = Window.WindowState == WindowState.Maximized
+            Window.WindowState = Window.WindowState == WindowState.Maximized
                 ? WindowState.Normal
                 : WindowState.Maximized;
-            Window.WindowState = windowState;
         }
     }
 }
