@@ -178,17 +178,17 @@ namespace ProcessDocumentor.Metro.Services
         /// <summary>
         /// Returns false for types Load never registered, leaving the stored string as it was.
         /// </summary>
-        protected bool TryWriteSettings<T>(out string settings) where T : class, ISettings, new()
+        protected bool TryWriteSettings<T>(out string serializedSettings) where T : class, ISettings, new()
         {
             ISettings setting;
             if (_settings.TryGetValue(typeof(T), out setting))
             {
-                settings = _converter.Serialize(setting);
+                serializedSettings = _converter.Serialize(setting);
 
                 return true;
             }
 
-            settings = null;
+            serializedSettings = null;
 
             return false;
         }
