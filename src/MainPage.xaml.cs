@@ -40,9 +40,9 @@ namespace ProcessDocumentor.Metro
         /// <summary>
         /// Runs the command for the capture type chosen in the box, e.g. "recording.session.window".
         /// </summary>
-        private void Run(string prefix, ComboBox type)
+        private void Run(string prefix, ComboBox typeBox)
         {
-            var value = type.SelectedValue as string ?? "Screen";
+            var value = typeBox.SelectedValue as string ?? "Screen";
             Model.Commands[prefix + value.ToLowerInvariant()].Execute(null);
         }
 
