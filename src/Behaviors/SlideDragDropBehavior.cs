@@ -100,8 +100,8 @@ namespace ProcessDocumentor.Metro.Behaviors
       Application.Current.MainWindow.DragOver += OnRootDragOver;
       AssociatedObject.PreviewDragLeave += OnPreviewDragLeave;
       AssociatedObject.DragLeave += OnDragLeave;
-      AssociatedObject.Drop += OnPreviewDrop;
-      Application.Current.MainWindow.Drop += OnPreviewDrop;
+      AssociatedObject.Drop += OnDrop;
+      Application.Current.MainWindow.Drop += OnDrop;
     }
 
     /// <summary>
@@ -123,8 +123,8 @@ namespace ProcessDocumentor.Metro.Behaviors
         _beginPosition = e.GetPosition(Application.Current.MainWindow);
         _isSelectionHandled = false;
 
-        var containsSelection = listbox.SelectionMode == SelectionMode.Extended || listbox.SelectionMode == SelectionMode.Multiple;
-        if (containsSelection)
+        var allowsMultipleSelection = listbox.SelectionMode == SelectionMode.Extended || listbox.SelectionMode == SelectionMode.Multiple;
+        if (allowsMultipleSelection)
         {
           // Clicking an already selected slide without modifiers keeps the whole selection so that
           // it can be dragged together. Reducing the selection to the clicked slide is left to
@@ -250,8 +250,7 @@ namespace ProcessDocumentor.Metro.Behaviors
                       .Select(a => new SlideDragContext<SlideModel>.SlideDragEntry(a.index, a.s, a.s.Section != null ? (int?)a.s.Section.Id : null))
                       .ToList();
 
-      var context = new SlideDragContext<SlideModel>(clickedItem, selected, mapping, _itemClicked);
-      return context;
+      return new SlideDragContext<SlideModel>(clickedItem, selected, mapping, _itemClicked);
     }
 
 
@@ -308,11 +307,11 @@ namespace ProcessDocumentor.Metro.Behaviors
               }
             }
           }
-          var p = e.GetPosition(listbox);
+          var point = e.GetPosition(listbox);
           // The X coordinate is pinned to the horizontal centre of the list so that hit testing
           // always finds an item row, wherever the pointer sits across the width.
-          p = new Point(listbox.ActualWidth / 2, p.Y);
-          _lastMoveContext = BuildMoveContext(listbox, p, e);
+          point = new Point(listbox.ActualWidth / 2, point.Y);
+          _lastMoveContext = BuildMoveContext(listbox, point, e);
         }
         e.Handled = true;
       }
@@ -410,10 +409,10 @@ namespace ProcessDocumentor.Metro.Behaviors
       {
         // True when this filler is the last item left in its section. Only then is an
         // empty-section item put back in its place, and only if createEmpty is set.
-        var listPropertyRemoved = slides.Count(i => Equals(i.Section, item.Section)) == 1;
+        var isLastInSection = slides.Count(i => Equals(i.Section, item.Section)) == 1;
         var itemIndex = itemsSource.IndexOf(item);
         itemsSource.Remove(item);
-        if(listPropertyRemoved)
+        if(isLastInSection)
         {
           if(createEmpty)
           {
@@ -607,7 +606,7 @@ namespace ProcessDocumentor.Metro.Behaviors
     /// </summary>
     /// <param name="sender"><see cref="object"/> the sender.</param>
     /// <param name="e"><see cref="DragEventArgs"/> the event args.</param>
-    private void OnPreviewDrop(object sender, DragEventArgs e)
+    private void OnDrop(object sender, DragEventArgs e)
     {
       DetachAdorners();
       var listbox = sender as SlideListBox;
@@ -616,9 +615,9 @@ namespace ProcessDocumentor.Metro.Behaviors
         if(e.Data.GetDataPresent(DragDropContextType))
         {
           var context = e.Data.GetData(DragDropContextType) as SlideDragContext<SlideModel>;
-          var p = e.GetPosition(listbox);
-          p = new Point(listbox.ActualWidth / 2, p.Y);
-          _lastMoveContext = BuildMoveContext(listbox, p, e);
+          var point = e.GetPosition(listbox);
+          point = new Point(listbox.ActualWidth / 2, point.Y);
+          _lastMoveContext = BuildMoveContext(listbox, point, e);
 
           // Inserts the dragged slides at the index worked out for the current pointer position,
           // and then reselects them.
@@ -752,10 +751,10 @@ namespace ProcessDocumentor.Metro.Behaviors
       AssociatedObject.PreviewDragOver -= OnPreviewDragOver;
       AssociatedObject.PreviewDragLeave -= OnPreviewDragLeave;
       AssociatedObject.DragLeave -= OnDragLeave;
-      AssociatedObject.Drop -= OnPreviewDrop;
+      AssociatedObject.Drop -= OnDrop;
       Application.Current.MainWindow.PreviewDragOver -= OnRootPreviewDragOver;
       Application.Current.MainWindow.DragOver -= OnRootDragOver;
-      Application.Current.MainWindow.Drop -= OnPreviewDrop;
+      Application.Current.MainWindow.Drop -= OnDrop;
     }
     #endregion
 
