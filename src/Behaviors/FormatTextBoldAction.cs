@@ -11,8 +11,7 @@ namespace ProcessDocumentor.Metro.Behaviors
             var currentWeight = selection.GetPropertyValue(TextElement.FontWeightProperty);
             // A mixed selection returns DependencyProperty.UnsetValue rather than a FontWeight, so
             // it counts as not bold.
-            var isBold = currentWeight is FontWeight && (FontWeight)currentWeight == FontWeights.Bold;
-            return isBold;
+            return currentWeight is FontWeight && (FontWeight)currentWeight == FontWeights.Bold;
         }
 
         protected override bool ApplyFormatting(TextSelection selection)
@@ -22,8 +21,7 @@ namespace ProcessDocumentor.Metro.Behaviors
             var weight = IsTextFormatted(selection) ? FontWeights.Normal : FontWeights.Bold;
             selection.ApplyPropertyValue(TextElement.FontWeightProperty, weight);
 
-            var isBold = weight == FontWeights.Bold;
-            return isBold;
+            return weight == FontWeights.Bold;
         }
     }
 }

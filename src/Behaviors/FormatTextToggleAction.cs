@@ -27,7 +27,7 @@ namespace ProcessDocumentor.Metro.Behaviors
             _toggleButton = this.AssociatedObject as ToggleButton;
             // With no target yet, the events are wired later in OnTargetChanged.
             if (TargetObject == null) return;
-            _target = (RichTextBox)Target;
+            _target = Target;
             _target.SelectionChanged += OnSelectionChanged;
             _target.TextChanged += OnTextChanged;
         }
@@ -36,7 +36,7 @@ namespace ProcessDocumentor.Metro.Behaviors
         {
             // Only the first target is wired; later target changes keep the original box.
             if (_target != null) return;
-            _target = (RichTextBox)Target;
+            _target = Target;
             _target.SelectionChanged += OnSelectionChanged;
             _target.TextChanged += OnTextChanged;
         }
@@ -63,7 +63,7 @@ namespace ProcessDocumentor.Metro.Behaviors
         /// </summary>
         protected override void Invoke(object parameter)
         {
-            ChangeFontWeight();
+            ToggleFormatting();
             if (_target != null)
             {
                 _target.Focus();
@@ -76,7 +76,7 @@ namespace ProcessDocumentor.Metro.Behaviors
             UpdateButton(isChecked);
         }
 
-        void ChangeFontWeight()
+        void ToggleFormatting()
         {
             // Throws if no target has been set, because _target is null.
             var isChecked = ApplyFormatting(_target.Selection);
