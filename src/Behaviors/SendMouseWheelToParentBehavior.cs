@@ -28,7 +28,7 @@ namespace ProcessDocumentor.Metro.Behaviors
 		private static void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
 		{
 			var control = (Control)sender;
-			var itm = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta)
+			var forwardedArgs = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta)
 			{
 				RoutedEvent = UIElement.MouseWheelEvent,
 				Source = sender
@@ -36,7 +36,7 @@ namespace ProcessDocumentor.Metro.Behaviors
 			// Nothing is forwarded when the logical parent is missing or is not a UIElement.
 			var parent = control.Parent as UIElement;
 			if (parent != null)
-				parent.RaiseEvent(itm);
+				parent.RaiseEvent(forwardedArgs);
 		}
 	}
 }
