@@ -32,8 +32,7 @@ namespace ProcessDocumentor.Metro.Converters
                 return string.Empty;
 
             var doc = (FlowDocument)value;
-            var xaml = XamlWriter.Save(doc);
-            return xaml;
+            return XamlWriter.Save(doc);
         }
     }
 }
