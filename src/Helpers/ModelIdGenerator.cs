@@ -36,20 +36,20 @@ namespace ProcessDocumentor.Metro.Helpers
             return id.Id;
         }
 
-        public static void ReturnInt(string queue, int guid)
+        public static void ReturnInt(string queue, int id)
         {
             var q = GetQueue(queue);
 
-            ReturnId(q, guid);
+            ReturnId(q, id);
         }
 
-        public static void ReturnInt(string queue, int[] guids)
+        public static void ReturnInt(string queue, int[] ids)
         {
             var q = GetQueue(queue);
 
-            foreach (var guid in guids)
+            foreach (var id in ids)
             {
-                ReturnId(q, guid);
+                ReturnId(q, id);
             }
         }
 
@@ -90,17 +90,17 @@ namespace ProcessDocumentor.Metro.Helpers
             return modelId;
         }
 
-        private static void ReturnId(List<ModelId<int>> queue, int guid)
+        private static void ReturnId(List<ModelId<int>> queue, int id)
         {
-            var id = queue.FirstOrDefault(id => Equals(id.Id, guid));
+            var modelId = queue.FirstOrDefault(m => Equals(m.Id, id));
 
-            if (id != null)
+            if (modelId != null)
             {
-                id.InUse = false;
+                modelId.InUse = false;
                 // DateTime.Now can repeat across quick successive returns. Adding the count of
                 // free ids, this one included, as ticks keeps later returns ordered after earlier
                 // ones. For example, with two ids free it adds 2 ticks.
-                id.ReturnedAt = DateTime.Now.AddTicks(queue.Count(q => !q.InUse));
+                modelId.ReturnedAt = DateTime.Now.AddTicks(queue.Count(q => !q.InUse));
                 queue.Sort((x, y) => y.ReturnedAt.CompareTo(x.ReturnedAt));
             }
             else
