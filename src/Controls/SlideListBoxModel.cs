@@ -227,7 +227,7 @@ namespace ProcessDocumentor.Metro.Controls
         /// </summary>
         private void DoNewSlide(SlideClickContext ctx, bool empty)
         {
-            int intext = 0;
+            int index = 0;
             SlideSectionModel section = null;
             if (ctx is SlideItemClickContext)
             {
@@ -236,12 +236,12 @@ namespace ProcessDocumentor.Metro.Controls
                 // next to the clicked slide.
                 var dst = ictx.Selected != null ? ictx.Selected.Last() : ictx.ClosestSlide;
                 section = dst.Section;
-                intext = ItemsSource.IndexOf(dst);
+                index = ItemsSource.IndexOf(dst);
                 // Inserts after the target for a selection or a click on the bottom or middle of a
                 // slide; a top click inserts before it. For example a bottom click on item 3 gives
                 // index 4.
                 if (ictx.Selected != null || ictx.Position.HasFlag(Positions.Bottom) || ictx.Position.HasFlag(Positions.Middle))
-                    intext++;
+                    index++;
             }
             else if (ctx is SlideSectionClickContext)
             {
@@ -249,8 +249,8 @@ namespace ProcessDocumentor.Metro.Controls
                 section = sctx.ClosestSection;
                 // A section header click appends after the section's last item; for a section
                 // ending at item 5 the index is 6.
-                var sect = ItemsSource.Last(i => i.Section == section);
-                intext = ItemsSource.IndexOf(sect) + 1;
+                var lastInSection = ItemsSource.Last(i => i.Section == section);
+                index = ItemsSource.IndexOf(lastInSection) + 1;
             }
 
             var mode = empty ? Messages.Document.DoCreateSlideMessage.CreationMode.Empty : Messages.Document.DoCreateSlideMessage.CreationMode.Blank;
@@ -258,7 +258,7 @@ namespace ProcessDocumentor.Metro.Controls
             var msg = new Messages.Document.DoCreateSlideMessage(mode)
             {
                 Section = section,
-                Index = intext,
+                Index = index,
             };
 
             _messenger.Publish("msg.document.docreateslide", msg);
@@ -286,11 +286,10 @@ namespace ProcessDocumentor.Metro.Controls
                     slides.AddRange(ictx.Selected);
                 }
 
-                int index = appendIndex;
                 // Placeholder and empty list items are filtered out so only real slide ids are
                 // sent.
                 var ids = slides.FilterOnlyActualSlides().Select(s => s.Id).ToArray();
-                var msg = new Messages.Document.DoDuplicateSlideMessage(index, ids, section?.Id);
+                var msg = new Messages.Document.DoDuplicateSlideMessage(appendIndex, ids, section?.Id);
 
                 _messenger.Publish("msg.document.doduplicateslide", msg);
             }
@@ -334,12 +333,12 @@ namespace ProcessDocumentor.Metro.Controls
                 var ictx = ctx as SlideItemClickContext;
                 var slides = ItemsSource;
                 var slide = ictx.ClosestSlide;
-                var intext = slides.IndexOf(slide);
+                var index = slides.IndexOf(slide);
                 // Clicking the bottom half starts the new section after the clicked slide instead
                 // of at it.
                 if (ictx.Position.HasFlag(Positions.Bottom))
-                    intext++;
-                var msg = new Messages.Document.DoAddSectionMessage(intext, null, false);
+                    index++;
+                var msg = new Messages.Document.DoAddSectionMessage(index, null, false);
                 _messenger.Publish("msg.document.doaddsection", msg);
             }
         }
@@ -429,29 +428,29 @@ namespace ProcessDocumentor.Metro.Controls
         /// </summary>
         private void DoImportImages(SlideClickContext ctx)
         {
-            int intext = 0;
+            int index = 0;
             SlideSectionModel section = null;
             if (ctx is SlideItemClickContext)
             {
                 var ictx = (SlideItemClickContext)ctx;
                 var dst = ictx.Selected != null ? ictx.Selected.Last() : ictx.ClosestSlide;
                 section = dst.Section;
-                intext = ItemsSource.IndexOf(dst);
+                index = ItemsSource.IndexOf(dst);
                 if (ictx.Selected != null || ictx.Position.HasFlag(Positions.Bottom) || ictx.Position.HasFlag(Positions.Middle))
-                    intext++;
+                    index++;
             }
             else if (ctx is SlideSectionClickContext)
             {
                 var sctx = (SlideSectionClickContext)ctx;
                 section = sctx.ClosestSection;
-                var sect = ItemsSource.Last(i => i.Section == section);
-                intext = ItemsSource.IndexOf(sect) + 1;
+                var lastInSection = ItemsSource.Last(i => i.Section == section);
+                index = ItemsSource.IndexOf(lastInSection) + 1;
             }
 
             var msg = new Messages.Document.DoImportImagesMessage()
             {
                 Section = section,
-                Index = intext,
+                Index = index,
             };
 
             _messenger.Publish("msg.document.doimportimages", msg);
