@@ -84,11 +84,11 @@ namespace ProcessDocumentor.Metro.Controls {
     }
     protected override void OnContextMenuOpening(ContextMenuEventArgs e) {
       SlideClickContext ctx = BuildContextMenuClickContext(e);
-      var bci = ctx as SlideItemClickContext;
-      if(bci != null) {
+      var itemCtx = ctx as SlideItemClickContext;
+      if(itemCtx != null) {
         // A click on a slide's body or its left edge gets the item menu; top, bottom and right
         // edges get the between-slides menu.
-        if(bci.Position == Positions.Middle || bci.Position.HasFlag(Positions.Left))
+        if(itemCtx.Position == Positions.Middle || itemCtx.Position.HasFlag(Positions.Left))
           BuildContextMenu(Model.BuildItemContextMenu(ctx));
         else
           BuildContextMenu(Model.BuildMiddleContextMenu(ctx));
@@ -187,8 +187,8 @@ namespace ProcessDocumentor.Metro.Controls {
           child = (FrameworkElement)child.ParentByType<SlideListBoxItem>();
           // A data context that is a subclass of SlideModel is always treated as a click below the
           // item, never on it.
-          var s = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
-          if(!s) pos = Positions.Bottom;
+          var isActualSlide = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
+          if(!isActualSlide) pos = Positions.Bottom;
           
           return new SlideItemClickContext {
             ClosestElement = (SlideListBoxItem)child,
@@ -199,8 +199,8 @@ namespace ProcessDocumentor.Metro.Controls {
         }
         if((pos & Positions.Left) == Positions.Left) {
           child = (FrameworkElement)child.ParentByType<SlideListBoxItem>();
-          var s = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
-          if(!s) pos = Positions.Bottom;
+          var isActualSlide = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
+          if(!isActualSlide) pos = Positions.Bottom;
 
           return new SlideItemClickContext {
             ClosestElement = (SlideListBoxItem)child,
@@ -220,8 +220,8 @@ namespace ProcessDocumentor.Metro.Controls {
           pos |= isTop.Value ? Positions.Top : Positions.Bottom;
         else
           pos |= isLeft.Value ? Positions.Left : Positions.Right;
-        var z = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
-        if(!z) pos = Positions.Bottom;
+        var isLowerActualSlide = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
+        if(!isLowerActualSlide) pos = Positions.Bottom;
 
         return new SlideItemClickContext {
           ClosestElement = child as SlideListBoxItem,
