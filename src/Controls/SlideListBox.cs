@@ -173,7 +173,7 @@ namespace ProcessDocumentor.Metro.Controls {
       // The cursor position is relative to the element clicked; the search works in parent's.
       var point = ((UIElement)e.OriginalSource).TranslatePoint(new Point(e.CursorLeft, e.CursorTop), parent);
       // A section without a slide panel has no slide near the cursor.
-      var child = sl == null ? null : parent.FindClosestChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft) as FrameworkElement;
+      var child = sl == null ? null : parent.FindClosestChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft);
       if(child != null) {
         var pos = Positions.None;
         if(!isTop.HasValue && !isLeft.HasValue)
@@ -184,7 +184,7 @@ namespace ProcessDocumentor.Metro.Controls {
           pos |= isLeft.Value ? Positions.Left : Positions.Right;
 
         if(pos == Positions.Middle) {
-          child = (FrameworkElement)child.ParentByType<SlideListBoxItem>();
+          child = child.ParentByType<SlideListBoxItem>();
           // A data context that is a subclass of SlideModel is always treated as a click below the
           // item, never on it.
           var isActualSlide = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
@@ -198,7 +198,7 @@ namespace ProcessDocumentor.Metro.Controls {
           };
         }
         if((pos & Positions.Left) == Positions.Left) {
-          child = (FrameworkElement)child.ParentByType<SlideListBoxItem>();
+          child = child.ParentByType<SlideListBoxItem>();
           var isActualSlide = !child.DataContext.GetType().IsSubclassOf(typeof(SlideModel));
           if(!isActualSlide) pos = Positions.Bottom;
 
@@ -211,8 +211,8 @@ namespace ProcessDocumentor.Metro.Controls {
         }
         // For top, bottom or right, the context is rebuilt from the closest element below the
         // cursor, so the menu refers to the gap after that slide.
-        child = (FrameworkElement)parent.FindClosestLowerChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft);
-        child = (FrameworkElement)child.ParentByType<SlideListBoxItem>();
+        child = parent.FindClosestLowerChildToPoint(sl.Children.OfType<SlideListBoxItem>().Select(l => l.Main), point, out isTop, out isLeft);
+        child = child.ParentByType<SlideListBoxItem>();
         pos = Positions.None;
         if(!isTop.HasValue && !isLeft.HasValue)
           pos = Positions.Middle;
