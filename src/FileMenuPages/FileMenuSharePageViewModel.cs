@@ -270,9 +270,9 @@ namespace ProcessDocumentor.Metro.FileMenuPages
 
             AddEvent(EventExportOptionsChanged, OnExportOptionsChanged);
             // Default scale and quality come from a new OutputDocumentOptions.
-            var tmp = new OutputDocumentOptions();
-            this.ExportOptions.ImageScale = tmp.ImageScale;
-            this.ExportOptions.ImageQuality = tmp.ImageQuality;
+            var defaults = new OutputDocumentOptions();
+            this.ExportOptions.ImageScale = defaults.ImageScale;
+            this.ExportOptions.ImageQuality = defaults.ImageQuality;
             // Called once directly, so the scale percentage value is set before any user change.
             OnExportOptionsChanged();
         }
@@ -383,17 +383,17 @@ namespace ProcessDocumentor.Metro.FileMenuPages
                 {
                     OutputOptions = documentOptions
                 };
-                var easyDitaJob = new ConfluenceJob(IoC.Resolve<IConfluenceProviderFactory>(), jobOptions);
+                var confluenceJob = new ConfluenceJob(IoC.Resolve<IConfluenceProviderFactory>(), jobOptions);
 
                 // The continuation runs on a pool thread, so UI state and message boxes are
                 // marshalled through SmartDispatcher. The busy-end message is published directly
                 // from that thread.
-                easyDitaJob.StartAsync().ContinueWith((t) =>
+                confluenceJob.StartAsync().ContinueWith((t) =>
                 {
                     _messenger.Publish("msg.ui.globalbusyend");
                     if (t.IsFaulted)
                     {
-                        SmartDispatcher.Dispatch(() => PDMessageBox.Error("Error", easyDitaJob.JobStateMsg));
+                        SmartDispatcher.Dispatch(() => PDMessageBox.Error("Error", confluenceJob.JobStateMsg));
                         return;
                     }
 
