@@ -446,7 +446,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
         {
             Options = new Confluence
             {
-                SelectedPage = new SpaceResourceViewModel((IConfluenceProvider)null, (ConfluenceItem)null) { Name = "Resource name", Path = @"\hello\world" }
+                SelectedPage = new SpaceResourceViewModel(null, null) { Name = "Resource name", Path = @"\hello\world" }
             };
         }
 
@@ -697,9 +697,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
             TemplateInfoModel templateModel = this.GetValue<TemplateInfoModel>(ValueExportTemplate);
             // Throws when no template is selected, or when the selected id is not in the list for
             // the current option.
-            TemplateInfo template = templates.First(t => t.Id == templateModel.Id);
-
-            return template;
+            return templates.First(t => t.Id == templateModel.Id);
         }
 
         private void RefreshTemplates()
@@ -776,8 +774,7 @@ namespace ProcessDocumentor.Metro.FileMenuPages
 
         protected Document GetDocument()
         {
-            var mapper = ModelMapper.Map(Global.CurrentDocument);
-            return mapper;
+            return ModelMapper.Map(Global.CurrentDocument);
         }
 
         protected void CheckCanBePublish()
