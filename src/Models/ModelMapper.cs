@@ -81,14 +81,13 @@ namespace ProcessDocumentor.Metro.Models
 
         public static AppOptionsModel.HotkeyModel Map(this Hotkey entity)
         {
-            var model = new AppOptionsModel.HotkeyModel
+            return new AppOptionsModel.HotkeyModel
             {
                 Alt = entity.Alt,
                 Ctrl = entity.Ctrl,
                 Shift = entity.Shift,
                 Key = entity.Key
             };
-            return model;
         }
 
         /// <summary>
@@ -118,7 +117,7 @@ namespace ProcessDocumentor.Metro.Models
                     }
                 }
             }
-            var model = new DocumentModel
+            return new DocumentModel
             {
                 Name = doc.Name,
                 Path = doc.Path,
@@ -128,7 +127,6 @@ namespace ProcessDocumentor.Metro.Models
                 Description = doc.Options.Description,
                 IsDirty = false
             };
-            return model;
         }
 
         /// <summary>
@@ -159,7 +157,7 @@ namespace ProcessDocumentor.Metro.Models
                 }
             }
 
-            var newDoc = new Document
+            return new Document
             {
                 Name = model.Name,
                 Path = model.Path,
@@ -172,7 +170,6 @@ namespace ProcessDocumentor.Metro.Models
                     LastChangedAt = model.LastChangedAt
                 }
             };
-            return newDoc;
         }
 
         public static SlideModel Map(this Slide slide)
@@ -194,22 +191,19 @@ namespace ProcessDocumentor.Metro.Models
 
         public static SlideSectionModel Map(this Section section)
         {
-            var model = new SlideSectionModel
+            return new SlideSectionModel
             {
                 Id = ModelIdGenerator.GetInt("sections"),
                 Title = section.Title
             };
-            return model;
         }
 
         public static Section Map(this SlideSectionModel model)
         {
-            var slide = new Section
+            return new Section
             {
                 Title = model.Title
             };
-
-            return slide;
         }
 
 
