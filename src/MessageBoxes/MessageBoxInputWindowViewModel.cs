@@ -24,8 +24,7 @@ namespace ProcessDocumentor.Metro.MessageBoxes
         private PD.Core.UI.MessageBoxOptions _options;
         public MessageBoxInputWindowViewModel()
         {
-            // IsInDesignMode is nullable, and null counts as not being in design mode.
-            if (ClientEnvironment.IsInDesignMode != null && (bool)ClientEnvironment.IsInDesignMode)
+            if (ClientEnvironment.IsInDesignMode != null && ClientEnvironment.IsInDesignMode)
             {
                 InitializeDesignTime();
             }
@@ -77,7 +76,7 @@ namespace ProcessDocumentor.Metro.MessageBoxes
         {
             if (Callback(Input, PD.Core.UI.MessageBoxResult.Ok))
             {
-                ((System.Windows.Window)Window).Close();
+                Window.Close();
             }
         }
 
@@ -85,7 +84,7 @@ namespace ProcessDocumentor.Metro.MessageBoxes
         {
             if (Callback(Input, PD.Core.UI.MessageBoxResult.Cancel))
             {
-                ((System.Windows.Window)Window).Close();
+                Window.Close();
             }
         }
 
