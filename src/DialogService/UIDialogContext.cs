@@ -26,7 +26,7 @@ namespace ProcessDocumentor.Metro.DialogService
                 _closed = true;
                 IsOpen = false;
             };
-            _pages = pages.Select(p => (DialogPage)Activator.CreateInstance(p, (IDialogNavigation)this)).ToList();
+            _pages = pages.Select(p => (DialogPage)Activator.CreateInstance(p, this)).ToList();
         }
 
         public override void Open(NavigationContext context)
