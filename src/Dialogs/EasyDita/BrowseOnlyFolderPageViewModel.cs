@@ -141,13 +141,13 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
                          {
                              // The name is passed through ToValidName before it is sent, matching
                              // the restriction described in the prompt text below.
-                             var newRepository = new RepositoryContainer { Name = EasyDitaHelper.ToValidName(newName, null) };
+                             var newFolder = new RepositoryContainer { Name = EasyDitaHelper.ToValidName(newName, null) };
 
                              if (SelectedItem is RepositoryContainerViewModel)
                              {
                                  // Nothing is created unless a folder node is selected at the
                                  // moment the prompt returns.
-                                 _provider.CreateFolder(((RepositoryContainerViewModel)SelectedItem).Container, newRepository, null).
+                                 _provider.CreateFolder(((RepositoryContainerViewModel)SelectedItem).Container, newFolder, null).
                                      ContinueWith(t =>
                                                       {
                                                           if (t.IsFaulted)
@@ -245,19 +245,19 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
         [Conditional("DEBUG")]
         private void InitializeDesignTime()
         {
-            var item1 = new RepositoryContainerViewModel(null, new Repository { Name = "Container 1" })
+            var expandedCont = new RepositoryContainerViewModel(null, new Repository { Name = "Container 1" })
                             {
                                 IsExpanded = true
                             };
-            var item12 = new RepositoryContainerViewModel(null, new RepositoryContainer
+            var innerCont = new RepositoryContainerViewModel(null, new RepositoryContainer
                 {
                     Name="InnerContainer 1"
                 });
-            item12.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.dita"}, item12));
-            item12.IsExpanded = true;
-            item12.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.xml" }, item12));
-            item1.Children.Add(item12);
-            Repositories.Add(item1);
+            innerCont.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.dita"}, innerCont));
+            innerCont.IsExpanded = true;
+            innerCont.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.xml" }, innerCont));
+            expandedCont.Children.Add(innerCont);
+            Repositories.Add(expandedCont);
             Repositories.Add(new RepositoryContainerViewModel(null, new Repository { Name = "Container 2" }));
         }
     }

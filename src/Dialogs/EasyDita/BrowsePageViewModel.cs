@@ -151,13 +151,13 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
                      {
                          if (result == MessageBoxResult.OK)
                          {
-                             var newRepository = new RepositoryContainer() { Name = EasyDitaHelper.ToValidName(newName, null)};
+                             var newFolder = new RepositoryContainer() { Name = EasyDitaHelper.ToValidName(newName, null)};
                          
                              // A file selection does not create a folder; only a folder node is
                              // used as the parent.
                              if (SelectedItem is RepositoryContainerViewModel)
                              {
-                                 _provider.CreateFolder(((RepositoryContainerViewModel)SelectedItem).Container, newRepository, null).
+                                 _provider.CreateFolder(((RepositoryContainerViewModel)SelectedItem).Container, newFolder, null).
                                      ContinueWith(t =>
                                                       {
                                                           if (t.IsFaulted)
@@ -256,19 +256,19 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
         [Conditional("DEBUG")]
         private void InitializeDesignTime()
         {
-            var item1 = new RepositoryContainerViewModel(null, new Repository { Name = "Container 1" })
+            var expandedCont = new RepositoryContainerViewModel(null, new Repository { Name = "Container 1" })
                             {
                                 IsExpanded = true
                             };
-            var item12 = new RepositoryContainerViewModel(null, new RepositoryContainer
+            var innerCont = new RepositoryContainerViewModel(null, new RepositoryContainer
                 {
                     Name="InnerContainer 1"
                 });
-            item12.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.dita"}, item12));
-            item12.IsExpanded = true;
-            item12.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.xml" }, item12));
-            item1.Children.Add(item12);
-            Repositories.Add(item1);
+            innerCont.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.dita"}, innerCont));
+            innerCont.IsExpanded = true;
+            innerCont.Children.Add(new RepositoryResourceViewModel(null, new RepositoryResource { Name = "resource.xml" }, innerCont));
+            expandedCont.Children.Add(innerCont);
+            Repositories.Add(expandedCont);
             Repositories.Add(new RepositoryContainerViewModel(null, new Repository { Name = "Container 2" }));
         }
     }
