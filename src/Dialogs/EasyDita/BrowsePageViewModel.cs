@@ -213,10 +213,9 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
             }
             else
             {
-                var model = Global.CurrentDocument;
                 // The generated name gets the ".dita" extension and is passed through ToValidName
                 // with that extension.
-                FileName = EasyDitaHelper.ToValidName(FileUtility.GenerateFileName(model.Name, ".dita"), ".dita");
+                FileName = EasyDitaHelper.ToValidName(FileUtility.GenerateFileName(Global.CurrentDocument.Name, ".dita"), ".dita");
             }
 
             // Runs on the UI thread because the bound collection is modified and dialogs may be
