@@ -178,14 +178,14 @@ namespace PD.Controls.Helpers
         /// Writes the visual tree below the element to the debug output (debug builds only).
         /// </summary>
         [Conditional("DEBUG")]
-        public static void DisplayChildren(this DependencyObject element, string arg = "")
+        public static void DisplayChildren(this DependencyObject element, string indent = "")
         {
-            Debug.WriteLine(arg + element.GetType().Name);
+            Debug.WriteLine(indent + element.GetType().Name);
             if (!(element is Visual || element is Visual3D))
                 return;
             var count = VisualTreeHelper.GetChildrenCount(element);
             for (int i = 0; i < count; i++)
-                VisualTreeHelper.GetChild(element, i).DisplayChildren(arg + "  ");
+                VisualTreeHelper.GetChild(element, i).DisplayChildren(indent + "  ");
         }
 
         private static DependencyObject GetParent(DependencyObject element)

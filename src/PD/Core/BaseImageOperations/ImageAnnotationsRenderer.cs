@@ -78,8 +78,8 @@ namespace PD.Core.BaseImageOperations
                     DrawLine(dc, pen, line, shape.ArrowStyle);
                     continue;
                 }
-                var r = (GraphicsRectangleBase)g;
-                var rect = new Rect(r.Left, r.Top, Math.Max(0, r.Width), Math.Max(0, r.Height));
+                var area = (GraphicsRectangleBase)g;
+                var rect = new Rect(area.Left, area.Top, Math.Max(0, area.Width), Math.Max(0, area.Height));
                 if (g is GraphicsBlur)
                     DrawBlur(dc, image, rect);
                 else if (g is GraphicsEllipse)

@@ -48,8 +48,8 @@ namespace PD.Core.Capture
             if (!_start.HasValue)
                 return;
 
-            var s = _start.Value;
-            _selection = Rectangle.FromLTRB(System.Math.Min(s.X, e.X), System.Math.Min(s.Y, e.Y), System.Math.Max(s.X, e.X), System.Math.Max(s.Y, e.Y));
+            var start = _start.Value;
+            _selection = Rectangle.FromLTRB(System.Math.Min(start.X, e.X), System.Math.Min(start.Y, e.Y), System.Math.Max(start.X, e.X), System.Math.Max(start.Y, e.Y));
             Invalidate();
         }
 

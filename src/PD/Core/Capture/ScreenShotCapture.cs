@@ -22,10 +22,10 @@ namespace PD.Core.Capture
             switch (captureType)
             {
                 case CaptureType.Window:
-                    NativeMethods.RECT r;
-                    if (!NativeMethods.GetWindowRect(NativeMethods.GetForegroundWindow(), out r))
+                    NativeMethods.RECT windowRect;
+                    if (!NativeMethods.GetWindowRect(NativeMethods.GetForegroundWindow(), out windowRect))
                         return null;
-                    return DoSynchronusCapture(Rectangle.Intersect(Rectangle.FromLTRB(r.Left, r.Top, r.Right, r.Bottom), SystemInformation.VirtualScreen));
+                    return DoSynchronusCapture(Rectangle.Intersect(Rectangle.FromLTRB(windowRect.Left, windowRect.Top, windowRect.Right, windowRect.Bottom), SystemInformation.VirtualScreen));
                 case CaptureType.Region:
                     var region = SelectRegion();
                     return region.HasValue ? DoSynchronusCapture(region.Value) : null;
