@@ -72,7 +72,7 @@ namespace PD.Outputs
             bool jpeg = options.ImageQuality == ImageQuality.Low || options.ImageQuality == ImageQuality.Medium;
             BitmapEncoder encoder = jpeg
                 ? new JpegBitmapEncoder { QualityLevel = options.ImageQuality == ImageQuality.Low ? 60 : 85 }
-                : (BitmapEncoder)new PngBitmapEncoder();
+                : new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(image));
 
             string dest = destNoExt + (jpeg ? ".jpg" : ".png");

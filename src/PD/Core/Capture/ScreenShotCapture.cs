@@ -76,7 +76,7 @@ namespace PD.Core.Capture
             Rectangle? region;
             using (var form = new RegionSelectorForm())
             {
-                region = form.ShowDialog() == DialogResult.OK ? form.Selection : (Rectangle?)null;
+                region = form.ShowDialog() == DialogResult.OK ? form.Selection : null;
             }
 
             // Lets the overlay leave the screen before anything is captured.
