@@ -77,11 +77,7 @@ namespace ProcessDocumentor.Metro.Behaviors
             // A value set before the behaviour is attached, or after it is detached, has no box to go to.
             if (_target == null) return;
 
-            double? newFontSize = fontSize;
-            if (newFontSize.HasValue)
-            {
-                ApplyFontSize(newFontSize.Value);
-            }
+            ApplyFontSize(fontSize);
         }
 
         private void ApplyFontSize(double fontSize)

@@ -24,7 +24,7 @@ namespace ProcessDocumentor.Metro.MessageBoxes
         private PD.Core.UI.MessageBoxOptions _options;
         public MessageBoxInputWindowViewModel()
         {
-            if (ClientEnvironment.IsInDesignMode != null && ClientEnvironment.IsInDesignMode)
+            if (ClientEnvironment.IsInDesignMode)
             {
                 InitializeDesignTime();
             }

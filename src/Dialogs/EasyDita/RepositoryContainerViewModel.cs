@@ -75,7 +75,7 @@ namespace ProcessDocumentor.Metro.Dialogs.EasyDita
                             if (_selectionPathStack != null && _selectionPathStack[_defaultSelectionIndex] is RepositoryResource)
                             {
                                 // Resources match by name, folders by Id.
-                                var selection = this.Children.OfType<RepositoryResourceViewModel>().FirstOrDefault(ch => ch.Resource.Name == ((RepositoryResource)_selectionPathStack[_defaultSelectionIndex]).Name);
+                                var selection = this.Children.OfType<RepositoryResourceViewModel>().FirstOrDefault(ch => ch.Resource.Name == _selectionPathStack[_defaultSelectionIndex].Name);
                                 if (selection != null)
                                 {
                                     selection.IsSelected = true;
