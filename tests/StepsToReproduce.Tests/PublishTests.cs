@@ -150,7 +150,8 @@ namespace StepsToReproduce.Tests
                 node.IsExpanded = false;
                 node.IsExpanded = true;
 
-                // A second load would queue its own continuation.
+                // The load queues its continuation; a second load would queue its own.
+                SpinWait.SpinUntil(() => dialogThread.Work.Count > 0, 10000);
                 SpinWait.SpinUntil(() => dialogThread.Work.Count > 1, 500);
                 Action work;
                 while (dialogThread.Work.TryDequeue(out work))
